@@ -1,0 +1,6 @@
+// Stand-in for the host's EthernetAddIn library (not in this repository): the plug-in imports the
+// namespace but uses none of its types, so it holds only a marker that makes the namespace exist.
+namespace EthernetAddIn
+{
+    internal static class NamespaceMarker { }
+}
