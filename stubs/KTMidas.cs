@@ -41,7 +41,13 @@ namespace KTMidas
     /// <summary>Brings a value into [Min, Max] and says whether it already was.</summary>
     public static class CKT_Ranges
     {
-        public static bool InRange<T>(ref T Val, T Min, T Max) where T : IComparable<T>
+        public static bool InRange(ref byte Val, byte Min, byte Max) { return Clamp(ref Val, Min, Max); }
+        public static bool InRange(ref short Val, short Min, short Max) { return Clamp(ref Val, Min, Max); }
+        public static bool InRange(ref int Val, int Min, int Max) { return Clamp(ref Val, Min, Max); }
+        public static bool InRange(ref long Val, long Min, long Max) { return Clamp(ref Val, Min, Max); }
+        public static bool InRange(ref float Val, float Min, float Max) { return Clamp(ref Val, Min, Max); }
+
+        private static bool Clamp<T>(ref T Val, T Min, T Max) where T : IComparable<T>
         {
             if (Val.CompareTo(Min) < 0) { Val = Min; return false; }
             if (Val.CompareTo(Max) > 0) { Val = Max; return false; }

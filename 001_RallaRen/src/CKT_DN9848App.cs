@@ -434,7 +434,7 @@ namespace RallaRen
         {
             CKT_Group pGroup = null;
             // Any group type other than grInput is treated as an output group.
-            if (GroupType == enGroupType.grInput)
+            if (GroupType == enGroupType.Input)
             {
                 // New groups are created with number 0; the other arguments are passed through
                 // unchanged.
@@ -445,7 +445,7 @@ namespace RallaRen
                 pGroup = new CKT_OutputGroup(0, m_GroupManager, true);
             }
 
-            if (GroupType == enGroupType.grInput)
+            if (GroupType == enGroupType.Input)
             {
                 m_InputGroupList.Add(pGroup);
             }
@@ -463,7 +463,7 @@ namespace RallaRen
         {
             // The list is chosen by the group's Type. A group that is not in that list is still
             // disposed.
-            if (OldGroup.Type == enGroupType.grInput)
+            if (OldGroup.Type == enGroupType.Input)
             {
                 m_InputGroupList.Remove(OldGroup);
             }

@@ -192,7 +192,7 @@ namespace RallaRen.Group {
 
         public RallaRen.Unit.IKT_DN9848OutputChannel[] UnassignedItems {
             get {
-                KTMidas.IKT_GroupItem[] Source = m_GroupManager.UnassignedItems(m_ID);
+                IKT_GroupItem[] Source = m_GroupManager.UnassignedItems(m_ID);
 
                 int ItemsCount = 0;
                 for (int lp = 0; lp < Source.Length; lp++) {
@@ -205,25 +205,25 @@ namespace RallaRen.Group {
                 int Count = 0;
                 if ((CKT_DN9848Constants.IsBitSet(m_Sections, 2) == false) && (CKT_DN9848Constants.IsBitSet(m_Sections, 3) == false)) {
                     for (int lp = 0; lp < Source.Length; lp++) {
-                        if ((Source[lp] is Unit.IKT_DN9848OutputChannel) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).PanelLock == CKT_DN9848Constants.enLockState.None) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).SystemProtect == false)) {
+                        if ((Source[lp] is Unit.IKT_DN9848OutputChannel) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).PanelLock == enPanelLock.Unlocked) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).SystemProtect == false)) {
                             Items[Count++] = (Unit.IKT_DN9848OutputChannel)Source[lp];
                         }
                     }
                 } else if ((CKT_DN9848Constants.IsBitSet(m_Sections, 2) == true) && (CKT_DN9848Constants.IsBitSet(m_Sections, 3) == true)) {
                     for (int lp = 0; lp < Source.Length; lp++) {
-                        if ((Source[lp] is Unit.IKT_DN9848OutputChannel) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).InPEQGroup == false) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).InFiltersGroup == false) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).PanelLock == CKT_DN9848Constants.enLockState.None) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).SystemProtect == false)) {
+                        if ((Source[lp] is Unit.IKT_DN9848OutputChannel) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).InPEQGroup == false) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).InFiltersGroup == false) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).PanelLock == enPanelLock.Unlocked) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).SystemProtect == false)) {
                             Items[Count++] = (Unit.IKT_DN9848OutputChannel)Source[lp];
                         }
                     }
                 } else if (CKT_DN9848Constants.IsBitSet(m_Sections, 2) == true) {
                     for (int lp = 0; lp < Source.Length; lp++) {
-                        if ((Source[lp] is Unit.IKT_DN9848OutputChannel) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).InFiltersGroup == false) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).PanelLock == CKT_DN9848Constants.enLockState.None) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).SystemProtect == false)) {
+                        if ((Source[lp] is Unit.IKT_DN9848OutputChannel) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).InFiltersGroup == false) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).PanelLock == enPanelLock.Unlocked) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).SystemProtect == false)) {
                             Items[Count++] = (Unit.IKT_DN9848OutputChannel)Source[lp];
                         }
                     }
                 } else {
                     for (int lp = 0; lp < Source.Length; lp++) {
-                        if ((Source[lp] is Unit.IKT_DN9848OutputChannel) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).InPEQGroup == false) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).PanelLock == CKT_DN9848Constants.enLockState.None) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).SystemProtect == false)) {
+                        if ((Source[lp] is Unit.IKT_DN9848OutputChannel) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).InPEQGroup == false) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).PanelLock == enPanelLock.Unlocked) && (((Unit.IKT_DN9848OutputChannel)Source[lp]).SystemProtect == false)) {
                             Items[Count++] = (Unit.IKT_DN9848OutputChannel)Source[lp];
                         }
                     }
@@ -247,7 +247,7 @@ namespace RallaRen.Group {
         }
 
         public override void UnAssignChannelFlags() {
-            KTMidas.IKT_GroupItem[] Items = m_GroupManager.GetGroupItems(m_ID);
+            IKT_GroupItem[] Items = m_GroupManager.GetGroupItems(m_ID);
 
             for (int lp = 0; lp < Items.Length; lp++) {
                 if (Items[lp] is RallaRen.Unit.IKT_DN9848OutputChannel) {
@@ -263,7 +263,7 @@ namespace RallaRen.Group {
 
         public void RemoveItem(Unit.IKT_DN9848OutputChannel Item) {
             if (m_GroupManager != null) {
-                m_GroupManager.RemoveRelationship(KTMidas.enRelationshipType.Channel, m_ID, Item.ID);
+                m_GroupManager.RemoveRelationship(enRelationshipType.Channel, m_ID, Item.ID);
 
                 if (CKT_DN9848Constants.IsBitSet(m_Sections, 2) == true) {
                     Item.set_InFiltersGroup(false, this);
@@ -275,7 +275,7 @@ namespace RallaRen.Group {
         }
 
         #region Group EventHandlers
-        private void m_GroupManager_OnRelationshipAdded(KTMidas.enRelationshipType Type, byte ID) {
+        private void m_GroupManager_OnRelationshipAdded(enRelationshipType Type, byte ID) {
             UpdateItems();
 
             if (OnGroupChange != null) {
@@ -284,7 +284,7 @@ namespace RallaRen.Group {
         }
 
         public void UpdateItems() {
-            KTMidas.IKT_GroupItem[] Source = m_GroupManager.GetGroupItems(m_ID);
+            IKT_GroupItem[] Source = m_GroupManager.GetGroupItems(m_ID);
 
             for (int lp = 0; lp < Source.Length; lp++) {
                 if (Source[lp] is Unit.IKT_DN9848OutputChannel) {
@@ -315,7 +315,7 @@ namespace RallaRen.Group {
             Source = null;
         }
 
-        private void m_GroupManager_OnRelationshipRemoved(KTMidas.enRelationshipType Type, byte ID) {
+        private void m_GroupManager_OnRelationshipRemoved(enRelationshipType Type, byte ID) {
             UpdateItems();
 
             if (OnGroupChange != null) {

@@ -4,7 +4,7 @@ namespace RallaRen.Unit {
     
     public class CKT_AllPass : RallaRen.Unit.IKT_AllPass, System.IDisposable {
         #region Variables
-        public Database.DatabaseBase.DelegateChange_APFFrequencyClicks m_Change_APFFrequencyClicks;
+        public DelegateChange_APFFrequencyClicks m_Change_APFFrequencyClicks;
         #endregion
 
         #region Events
@@ -17,7 +17,7 @@ namespace RallaRen.Unit {
         private CKT_DN9848MessagingObject m_MsgObj = null;
         private byte m_Frequency;
         private byte m_Q;
-        private CKT_DN9848Constants.enAllPassEnabled m_Enabled;
+        private enAllPassEnabled m_Enabled;
         #endregion
         private bool m_bGroupingValuesChanging = false;
 
@@ -61,7 +61,7 @@ namespace RallaRen.Unit {
 
                     // If part of a group, notify all items changed.
                     if (!m_bGroupingValuesChanging && OnAPFGroupChanged != null) {
-                        OnAPFGroupChanged(CKT_DN9848Constants.FILTERGROUP_MESSAGE_ID.APF_FREQUENCY, this.Frequency_Clicks);
+                        OnAPFGroupChanged(FILTERGROUP_MESSAGE_ID.APF_FREQUENCY, this.Frequency_Clicks);
                     }
                 }
             }
@@ -84,7 +84,7 @@ namespace RallaRen.Unit {
 
                     // If part of a group, notify all items changed.
                     if (!m_bGroupingValuesChanging && OnAPFGroupChanged != null) {
-                        OnAPFGroupChanged(CKT_DN9848Constants.FILTERGROUP_MESSAGE_ID.APF_FREQUENCY, this.Frequency_Clicks);
+                        OnAPFGroupChanged(FILTERGROUP_MESSAGE_ID.APF_FREQUENCY, this.Frequency_Clicks);
                     }
                 }
             }
@@ -107,7 +107,7 @@ namespace RallaRen.Unit {
 
                     // If part of a group, notify all items changed.
                     if (!m_bGroupingValuesChanging && OnAPFGroupChanged != null) {
-                        OnAPFGroupChanged(CKT_DN9848Constants.FILTERGROUP_MESSAGE_ID.APF_Q, this.Q_Clicks);
+                        OnAPFGroupChanged(FILTERGROUP_MESSAGE_ID.APF_Q, this.Q_Clicks);
                     }
                 }
             }
@@ -134,7 +134,7 @@ namespace RallaRen.Unit {
 
                         // If part of a group, notify all items changed.
                         if (!m_bGroupingValuesChanging && OnAPFGroupChanged != null) {
-                            OnAPFGroupChanged(CKT_DN9848Constants.FILTERGROUP_MESSAGE_ID.APF_Q, this.Q_Clicks);
+                            OnAPFGroupChanged(FILTERGROUP_MESSAGE_ID.APF_Q, this.Q_Clicks);
                         }
                     }
                 }
@@ -142,7 +142,7 @@ namespace RallaRen.Unit {
         }
 
         /// <summary>Sets/Gets the All-Pass enable.</summary>
-        public CKT_DN9848Constants.enAllPassEnabled Enabled {
+        public enAllPassEnabled Enabled {
             get {
                 return (m_Enabled);
             }
@@ -155,7 +155,7 @@ namespace RallaRen.Unit {
 
                     // If part of a group, notify all items changed.
                     if (!m_bGroupingValuesChanging && OnAPFGroupChanged != null) {
-                        OnAPFGroupChanged(CKT_DN9848Constants.FILTERGROUP_MESSAGE_ID.APF_TYPE, this.m_Enabled);
+                        OnAPFGroupChanged(FILTERGROUP_MESSAGE_ID.APF_TYPE, this.m_Enabled);
                     }
                 }
             }
@@ -167,7 +167,7 @@ namespace RallaRen.Unit {
         public void Reset() {
             m_Frequency = 119;
             m_Q = 6;
-            m_Enabled = CKT_DN9848Constants.enAllPassEnabled.Off;
+            m_Enabled = enAllPassEnabled.Off;
 
             SendMessage();
             Changed();
@@ -212,7 +212,7 @@ namespace RallaRen.Unit {
             try {
                 m_Frequency = DataStream[Index++];
                 m_Q = DataStream[Index++];
-                m_Enabled = (CKT_DN9848Constants.enAllPassEnabled)DataStream[Index++];
+                m_Enabled = (enAllPassEnabled)DataStream[Index++];
                 Index += 1;  // Reserved Byte.
             } catch {
                 Result = false;
@@ -247,7 +247,7 @@ namespace RallaRen.Unit {
             Result = Save(ref Index, Message);
 
             if (m_MsgObj != null) {
-                Result = m_MsgObj.SendMessage(RallaRen.Protocol.DN9848Message.SetOutputAllPass, m_ChannelNumber, Message, false, true);
+                Result = m_MsgObj.SendMessage(DN9848Message.SetOutputAllPass, m_ChannelNumber, Message, false, true);
                 if (!Result) {
                     KTMidas.CKT_ErrorObject.AddError(KTMidas.KT_ErrorSeverity.Severe, "All Pass message could not be sent.", "CKT_AllPass.SendMessage()");
                 }
@@ -267,17 +267,17 @@ namespace RallaRen.Unit {
         }
         #endregion
 
-        public void UpdateAbsolutes(CKT_DN9848Constants.FILTERGROUP_MESSAGE_ID MsgId, object DataValue) {
+        public void UpdateAbsolutes(FILTERGROUP_MESSAGE_ID MsgId, object DataValue) {
             m_bGroupingValuesChanging = true;
 
             switch (MsgId) {
-                case RallaRen.CKT_DN9848Constants.FILTERGROUP_MESSAGE_ID.APF_TYPE:
-                    this.Enabled = (RallaRen.CKT_DN9848Constants.enAllPassEnabled)DataValue;
+                case FILTERGROUP_MESSAGE_ID.APF_TYPE:
+                    this.Enabled = (enAllPassEnabled)DataValue;
                     break;
-                case RallaRen.CKT_DN9848Constants.FILTERGROUP_MESSAGE_ID.APF_FREQUENCY:
+                case FILTERGROUP_MESSAGE_ID.APF_FREQUENCY:
                     this.Frequency_Clicks = (byte)DataValue;
                     break;
-                case RallaRen.CKT_DN9848Constants.FILTERGROUP_MESSAGE_ID.APF_Q:
+                case FILTERGROUP_MESSAGE_ID.APF_Q:
                     this.Q_Clicks = (byte)DataValue;
                     break;
                 default:

@@ -467,8 +467,8 @@ namespace RallaRen.Unit
 			{
 				DataStream[Index++] = CKT_Byte.HIBYTE(m_GainClicks);
 				DataStream[Index++] = CKT_Byte.LOBYTE(m_GainClicks);
-				DataStream[Index++] = CKT_Byte.HIBYTE(m_DelayClicks);
-				DataStream[Index++] = CKT_Byte.LOBYTE(m_DelayClicks);
+				DataStream[Index++] = CKT_Byte.HIBYTE((short)(m_DelayClicks));
+				DataStream[Index++] = CKT_Byte.LOBYTE((short)(m_DelayClicks));
 
 				// Save the mute value.
 				DataStream[Index++] = System.Convert.ToByte(m_Mute);

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using RallaRen.Group;
 using KTMidas;
 using KTMidas.UtilityClasses;
@@ -395,10 +396,10 @@ namespace RallaRen.Unit {
                             (float)CKT_DN9848Convert.ShortToLevel(m_Routing[1]),
                             (float)CKT_DN9848Convert.ShortToLevel(m_Routing[2]),
                             (float)CKT_DN9848Convert.ShortToLevel(m_Routing[3]),
-                            (int)m_Routing[0],
-                            (int)m_Routing[1],
-                            (int)m_Routing[2],
-                            (int)m_Routing[3]);
+                            (short)m_Routing[0],
+                            (short)m_Routing[1],
+                            (short)m_Routing[2],
+                            (short)m_Routing[3]);
             }
         }
 
@@ -449,6 +450,51 @@ namespace RallaRen.Unit {
             {
                 // Written last so that SaveData alone gives the block without the group ID.
                 DataStream[Index++] = m_ChannelID;
+            }
+
+            return e;
+        }
+
+        public bool LoadData(ref int Index, byte[] DataStream)
+        {
+            bool e = true;
+            // Reads the sub-objects and fields in the order SaveData writes them.
+            e = m_LPF.Load(ref Index, DataStream);
+            if (e) { e = m_HPF.Load(ref Index, DataStream); }
+            if (e) { e = m_PEQs.Load(ref Index, DataStream); }
+            if (e) { e = m_Phase.Load(ref Index, DataStream); }
+            if (e) { e = m_AllPass.Load(ref Index, DataStream); }
+            if (e) { e = m_Compressor.Load(ref Index, DataStream); }
+            if (e) { e = m_Limiter.Load(ref Index, DataStream); }
+
+            if (e)
+            {
+                for (int x = 0; x < 4; x++)
+                {
+                    m_Routing[x] = (short)((DataStream[Index++] << 8) + DataStream[Index++]);
+                }
+
+                m_LevelClicks = (short)((DataStream[Index++] << 8) + DataStream[Index++]);
+                m_LevelDiff = 0;
+                m_Mute = Convert.ToBoolean(DataStream[Index++]);
+                // Reserved byte.
+                Index += 1;
+                // Name: zero bytes are dropped and the padding spaces trimmed.
+                StringBuilder Name = new StringBuilder();
+                for (int a = 0; a < 8; a++)
+                {
+                    byte bt = DataStream[Index++];
+                    if (bt != 0)
+                    {
+                        Name.Append((char)bt);
+                    }
+                }
+                m_ChannelName = Name.ToString().TrimEnd(new char[] { ' ' });
+                Index += 1;
+
+                m_InvertPhase = Convert.ToBoolean(DataStream[Index++]);
+                m_DelayClicks = (ushort)((DataStream[Index++] << 8) + DataStream[Index++]);
+                m_DelayDiff = 0;
             }
 
             return e;

@@ -16,12 +16,6 @@ namespace RallaRen.Unit
     public class CKT_LPF : IKT_LPF, IDisposable, IKT_GraphLPFFilters
     {
         /// <summary>
-        /// delegate declaration
-        /// </summary>
-        /// <param name="MsgId"></param>
-        /// <param name="DataValue"></param>
-        public delegate void LPFGroupChanged(FILTERGROUP_MESSAGE_ID MsgId, object DataValue);
-        /// <summary>
         /// event declaration
         /// </summary>
         public event LPFGroupChanged OnLPFGroupChanged;
@@ -505,18 +499,6 @@ namespace RallaRen.Unit
         /// When another unit needs to respond to user/file changes
         /// in the LPF frequency, type or slope
         /// </summary>
-        /// <param name="FrequencyClicks"></param>
-        /// <param name="Type"></param>
-        /// <param name="TypeClicks"></param>
-        /// <param name="Slope"></param>
-        /// <param name="SlopeClicks"></param>
-        public delegate void LPFChangedDelegate(byte ChannelNumber, float Frequency, byte FrequencyClicks,
-            enLPFType Type, float Slope, byte SlopeClicks);
-
-        /// <summary>
-        /// When another unit needs to respond to user/file changes
-        /// in the LPF frequency, type or slope
-        /// </summary>
         public event LPFChangedDelegate OnLPFChanged;
 
         /// <summary>
@@ -585,14 +567,6 @@ namespace RallaRen.Unit
         }
 
         //event to exchange Slope/Frequency or Type data with the FilterGraph
-        /// <summary>
-        /// delegate declaration
-        /// </summary>
-        /// <param name="ChannelNumber"></param>
-        /// <param name="Type"></param>
-        /// <param name="Frequency"></param>
-        /// <param name="Slope"></param>
-        public delegate void GraphLPFFilterDelegate(byte ChannelNumber, enLPFType Type, float Frequency, short Slope);
         /// <summary>
         /// event declaration
         /// </summary>

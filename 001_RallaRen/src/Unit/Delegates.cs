@@ -28,10 +28,6 @@ namespace RallaRen.Unit
     public delegate void OutputChannelInvertPhaseChanged(short ChannelNumber, bool InvertPhase);
     public delegate void OutputChannelMuteChanged(short ChannelNumber, bool Mute);
     /// <summary>
-    /// Carries the remaining time as an int rather than a percentage.
-    /// </summary>
-    public delegate void BatteryLevelChanged(int RemainingTime);
-    /// <summary>
     /// Both strings arrive together, so a handler always sees a matching pair of software version
     /// and boot code.
     /// </summary>
@@ -51,7 +47,6 @@ namespace RallaRen.Unit
     /// </summary>
     public delegate void WorkingMemoryReceived();
     public delegate void InputChannelMuteChanged(short ChannelNumber, bool MuteStatus);
-    public delegate void ClipStatusChanged();
     public delegate void WorkingMemoryNameChanged(string NewName);
     public delegate void MemoryDataChanged();
     /// <summary>
@@ -62,14 +57,12 @@ namespace RallaRen.Unit
     public delegate void PortNameChange(string NewPort);   
     //--------------------------------------------------------
     public delegate void PEQChangedDelegate(short ChanNumber, short Number, float Level, byte LevelClicks, float Frequency, byte FrequencyClicks, float BandwidthQ, byte BandwidthQClicks, PEQFilterShelfType ShelfType);
-    public delegate void ChangedDelegate();
     public delegate void GroupingChangedDelegate();
     //--------------------------------------------------------
     public delegate bool HPFChangedDelegate(short ChanNumber, float Frequency, short Frequency_Clicks, enHPFType Type, float Slope, byte Slope_Clicks, float Gain, byte Gain_Clicks);
     public delegate bool LPFChangedDelegate(short ChanNumber, float Frequency, short Frequency_Clicks, enLPFType Type, float Slope, byte Slope_Clicks);
     public delegate bool PhaseChangedDelegate(short ChanNumber, short Angle, byte Angle_Clicks, enPhaseReference Reference);
     public delegate bool LimiterChangedDelegate(short ChanNumber, float Threshold, short Threshold_Clicks, float Release, byte Release_Clicks, enKnee Knee, bool Bypass);
-    public delegate bool AllPassChangedDelegate(short ChanNumber, float Frequency, byte Frequency_Clicks, float Q, byte Q_Clicks, enAllPassEnabled Enabled);
     //--------------------------------------------------------
     public delegate void LockingInfoChanged(enPanelLock PanelLock);
     /// <summary>
