@@ -24,7 +24,7 @@ namespace RallaRen.Unit
 		private const int IN_GAINMSB = 0;
 		private const int IN_GAINLSB = 1;
 		private const float tr_DELAY_MIN = 0.028f;
-		private const float tr_DELAY_MAX = 0.028f;
+		private const float tr_DELAY_MAX = CKT_DN9848_SIConstants.InptDelayMax;
 
 		// Callbacks for the group.
 		public DelegateChange_InputGainClicks m_Change_InputGainClicks;
@@ -134,11 +134,11 @@ namespace RallaRen.Unit
 		{
 			switch(m_ChannelNumber)
 			{
-				case 0:	m_ChannelName += "Input A"; break;
-				case 1:	m_ChannelName += "Input B"; break;
-				case 2:	m_ChannelName += "Input C"; break;
-				case 3:	m_ChannelName += "Input D"; break;
-				default: m_ChannelName += "Unknown"; break;
+				case 0:	m_ChannelName = "Input A"; break;
+				case 1:	m_ChannelName = "Input B"; break;
+				case 2:	m_ChannelName = "Input C"; break;
+				case 3:	m_ChannelName = "Input D"; break;
+				default: m_ChannelName = "Unknown"; break;
 			}
 		}
 

@@ -194,7 +194,7 @@ namespace RallaRen.Unit
                 m_arrOutputs[chan].OnOutputChannelMuteChanged += new OutputChannelMuteChanged(CKT_DN9848Unit_OnOutputChannelMuteChanged);
                 m_arrOutputs[chan].OnOutputRoutingChanged += new OutputRoutingChanged(CKT_DN9848Unit_OnOutputRoutingChanged);
                 m_arrOutputs[chan].PEQFilters.OnChanged += new PEQChangedDelegate(PEQFilters_OnChanged);
-                m_arrOutputs[chan].PEQFilters.OnChanged += new PEQChangedDelegate(PEQFilters_OnChanged);
+                m_arrOutputs[chan].PEQFilters.OnGroupingChanged += new GroupingChangedDelegate(OnGroupingChanged);
                 m_arrOutputs[chan].Compressor.OnCompressorChanged += new ChangedDelegate(Compressor_OnCompressorChanged);
                 m_arrOutputs[chan].Compressor.OnGroupingChanged += new GroupingChangedDelegate(OnGroupingChanged);
                 m_arrOutputs[chan].Limiter.OnLimiterChanged += new LimiterChangedDelegate(Limiter_OnLimiterChanged);
@@ -417,7 +417,7 @@ namespace RallaRen.Unit
                     m_arrOutputs[chan].OnOutputChannelMuteChanged -= new OutputChannelMuteChanged(CKT_DN9848Unit_OnOutputChannelMuteChanged);
                     m_arrOutputs[chan].OnOutputRoutingChanged -= new OutputRoutingChanged(CKT_DN9848Unit_OnOutputRoutingChanged);
                     m_arrOutputs[chan].PEQFilters.OnChanged -= new PEQChangedDelegate(PEQFilters_OnChanged);
-                    m_arrOutputs[chan].PEQFilters.OnChanged -= new PEQChangedDelegate(PEQFilters_OnChanged);
+                    m_arrOutputs[chan].PEQFilters.OnGroupingChanged -= new GroupingChangedDelegate(OnGroupingChanged);
                     m_arrOutputs[chan].Compressor.OnCompressorChanged -= new ChangedDelegate(Compressor_OnCompressorChanged);
                     m_arrOutputs[chan].Compressor.OnGroupingChanged -= new GroupingChangedDelegate(OnGroupingChanged);
                     m_arrOutputs[chan].Limiter.OnLimiterChanged -= new LimiterChangedDelegate(Limiter_OnLimiterChanged);

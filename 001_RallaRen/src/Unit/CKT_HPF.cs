@@ -692,8 +692,7 @@ namespace RallaRen.Unit
 
 		short IKT_GraphHPFFilters.get_Slope()
 		{
-			// Returns the raw click value, not dB, unlike get_Level, which converts.
-			return m_Slope;
+			return CKT_DN9848Convert.ByteToHPFSlope(m_Type, m_Slope); //convert it back to real units
 		}
 		#endregion
 

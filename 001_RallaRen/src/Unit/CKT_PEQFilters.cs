@@ -130,7 +130,7 @@ namespace RallaRen.Unit
         {
             // Index is clamped rather than rejected, so an out-of-range index resets a band at the
             // nearer end.
-            CKT_Ranges.InRange(ref Index, (short)0, m_MaxPEQs);
+            CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1));
             // Default bandwidth Q is 6.00 Q
             m_BandwidthQs[Index] = 2;
             m_BandwidthQsDiff[Index] = 0;
@@ -242,7 +242,7 @@ namespace RallaRen.Unit
         public float get_BandwidthQ(short Index)
 		{
 			float retVal = 0;
-			CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs)  ;
+			CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1))  ;
 			if (PEQDISPLAY_ID.BANDWIDTH == m_BandwidthUnits)
 				retVal = CKT_DN9848Convert.ByteToBandwidth(m_BandwidthQs[Index]);
 			else
@@ -301,7 +301,7 @@ namespace RallaRen.Unit
         {
             bool bRetVal = false;
             byte newValue = 0;
-            if (CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs))
+            if (CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1)))
             {
                 if (PEQDISPLAY_ID.BANDWIDTH == m_BandwidthUnits)
                 {
@@ -344,14 +344,14 @@ namespace RallaRen.Unit
         public byte get_BandwidthQClicks(short Index)
         {
             byte retVal = 0;
-            CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs);
+            CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1));
             retVal = m_BandwidthQs[Index];
             return retVal;
         }
         public bool set_BandwidthQClicks(short Index, byte Val)
         {
             bool bRetVal = false;
-            if (CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs) &&
+            if (CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1)) &&
                 CKT_Ranges.InRange(ref Val, (byte)0, (byte)15))
             {
                 if (Val != m_BandwidthQs[Index])
@@ -381,7 +381,7 @@ namespace RallaRen.Unit
         /// <returns></returns>
         public float get_Frequency(short Index)
         {
-            CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs);
+            CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1));
             return CKT_DN9848Convert.ByteToFrequency(m_Frequencies[Index]);
         }
 
@@ -432,7 +432,7 @@ namespace RallaRen.Unit
         private bool UpdateFrequency(short Index, float Val)
         {
             bool bRetVal = false;
-            if (CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs) &&
+            if (CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1)) &&
                 CKT_Ranges.InRange(ref Val, 20f, 20000f)) 
             {
                 byte newVal = CKT_DN9848Convert.FrequencyToByte(Val);
@@ -454,7 +454,7 @@ namespace RallaRen.Unit
         /// <returns>0 - 210 value range.</returns>
         public byte get_FrequencyClicks(short Index)
         {
-            CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs);
+            CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1));
             return m_Frequencies[Index];
         }
         /// <summary>
@@ -487,7 +487,7 @@ namespace RallaRen.Unit
         private bool UpdateFrequency(short Index, byte Val)
         {
             bool bRetVal = false;
-            if (CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs) &&
+            if (CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1)) &&
                 CKT_Ranges.InRange(ref Val, (byte)0, (byte)210) &&
                 (Val != m_Frequencies[Index]))
             {
@@ -507,7 +507,7 @@ namespace RallaRen.Unit
 		/// <returns>Level in dBs.</returns>
 		public float get_Level(short Index)
 		{
-			CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs);
+			CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1));
 			float retVal = 0;
             if (ChannelType.Input == m_ChanType)
 			{
@@ -552,7 +552,7 @@ namespace RallaRen.Unit
         private bool ChangeLevel(short Index, float Val)
         {
             bool retVal = false;
-            if (CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs))
+            if (CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1)))
             {
                 float ifMinLevel = -18f;
                 float ifMaxLevel = 6f;
@@ -599,7 +599,7 @@ namespace RallaRen.Unit
         /// <returns>Level in Clicks.</returns>
         public byte get_LevelClicks(short Index)
         {
-            CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs);
+            CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1));
             return m_Levels[Index];
         }
         /// <summary>
@@ -611,7 +611,7 @@ namespace RallaRen.Unit
         public bool set_LevelClicks(short Index, byte Val)
         {
             bool bRetVal = false;
-            if (CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs) &&
+            if (CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1)) &&
                 CKT_Ranges.InRange(ref Val, (byte)0, (byte)240))
             {
                 // No OnPEQGroupChanged or OnGroupingChanged is raised here.
@@ -649,7 +649,7 @@ namespace RallaRen.Unit
 	        else if(Val + m_Levels[Index] < iMin && m_Levels[Index] > iMin)
                 extra = (short) (m_Levels[Index] - iMin);
 
-            if (CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs))
+            if (CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1)))
             {
                 // The step is added to the stored level plus any overshoot held in m_LevelsDiff.
                 // This lets the level stay pinned at a limit until the control has been turned
@@ -695,7 +695,7 @@ namespace RallaRen.Unit
         /// <returns>Shelf Type.</returns>
 		public PEQFilterShelfType get_ShelfType(short Index)
 		{
-			CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs);
+			CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1));
 			return m_Shelf[Index];
 		}
         /// <summary>
@@ -732,7 +732,7 @@ namespace RallaRen.Unit
             // Boolean to return if parameter updated and sent.
             bool bRetVal = false;
             // Confirm the index is in range.
-            if (CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs))
+            if (CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1)))
             {
                 // If the value is different from current setting
                 if (m_Shelf[Index] != Val)
@@ -787,7 +787,7 @@ namespace RallaRen.Unit
         {
             // An out-of-range Index is clamped and the copy still goes ahead, so the method always
             // returns true.
-            if (CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs))
+            if (CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1)))
             {
                 CKT_PEQFilters RHS = (CKT_PEQFilters)Source;
                 m_Frequencies[Index] = RHS.m_Frequencies[Index];
@@ -814,7 +814,7 @@ namespace RallaRen.Unit
         /// <returns>Duplicated object.</returns>
         public IKT_PEQFilters Clone(short Index)
         {
-            CKT_Ranges.InRange(ref Index, 0, m_MaxPEQs);
+            CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1));
             CKT_PEQFilters retObject = new CKT_PEQFilters(m_ChanType, m_ChannelNumber, m_MsgObj);
             if (null != retObject)
             {

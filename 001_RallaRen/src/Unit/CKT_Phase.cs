@@ -81,9 +81,9 @@ namespace RallaRen.Unit
             }
             set
             {
-                // Out-of-range values are limited to 0–36 first, and only a real change in clicks
+                // Out-of-range values are limited to 0–180 degrees first, and only a real change in clicks
                 // is sent and reported.
-                CKT_Ranges.InRange(ref value, (short)0, (short)36);
+                CKT_Ranges.InRange(ref value, CKT_DN9848_SIConstants.PhaseAngleMin, CKT_DN9848_SIConstants.PhaseAngleMax);
                 byte sendvalue = CKT_DN9848Convert.PhaseAngleToByte(value);
                 if (sendvalue != m_Angle)
                 {
