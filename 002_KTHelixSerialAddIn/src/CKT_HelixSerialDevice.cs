@@ -53,8 +53,8 @@ namespace KT_HelixSerialAddIn
 		{
 			if(m_Port != null)
 			{
-				// We need to zap the reference
-				Marshal.ReleaseComObject(m_Port);
+				// We need to zap the reference; only a COM port object is released, a managed one is dropped
+				if(Marshal.IsComObject(m_Port)) Marshal.ReleaseComObject(m_Port);
 				// After release the reference is cleared so later calls take the null branches
 				// instead of touching a released COM object.
 				m_Port = null;
