@@ -130,7 +130,7 @@ namespace KT_HelixSerialAddIn
 				if((CommsSettings != "Not Assigned")&&(CommsSettings != "Resource Missing")&&(CommsSettings != "Resource Missing (" + ComPortID + ")")&&(PortConfiguration != null)&&(PortConfiguration is CKT_HelixSerialPortSettings))
 				{
 					//Update the ComPort property of the serial port configuration 
-					((CKT_HelixSerialPortSettings)PortConfiguration).CommPort = UInt32.Parse(CommsSettings.Remove(0,3));
+					((CKT_HelixSerialPortSettings)PortConfiguration).CommPort = UInt32.Parse(CommsSettings.Remove(0,4));
 				}
 			}
 		}
@@ -194,7 +194,7 @@ namespace KT_HelixSerialAddIn
 		/// <returns></returns>
 		protected override bool DerivedReadXML(XmlReader xmlFileReader)
 		{
-			// The CommsSettings text is expected to begin with three characters before the port
+			// The CommsSettings text is expected to begin with four characters before the port
 			// number, so "COM3" gives CommPort 3; any other format throws and lands in the catch.
 			bool bResult				= true;
 			try
@@ -215,7 +215,7 @@ namespace KT_HelixSerialAddIn
 					else
 					{
 						// up the serial port settings please--very very important
-						((CKT_HelixSerialPortSettings)PortConfiguration).CommPort	= UInt32.Parse(CommsSettings.Remove(0,3));
+						((CKT_HelixSerialPortSettings)PortConfiguration).CommPort	= UInt32.Parse(CommsSettings.Remove(0,4));
 					}
 
 					// the dad of all bodies. This is how we get the extra info from the XML file
