@@ -175,7 +175,7 @@ namespace KTMidas
         public string CommsDeviceTypeName { get { return m_sCommsDeviceTypeName; } }
         public int MaxAssignments { get { return m_MaxAssignments; } }
 
-        /// <summary>"Not Assigned" or the assigned port's name, such as "COM3".</summary>
+        /// <summary>"Not Assigned" or the assigned port: a four-character prefix and its number, such as "COM 3".</summary>
         public string CommsSettings
         {
             get { return m_CommsSettings; }

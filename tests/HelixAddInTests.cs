@@ -53,17 +53,17 @@ namespace KTAddIns.Tests
         [Fact]
         public void PortAssignmentSetsCommPort()
         {
-            var type = new CKT_HelixSerialDeviceType { CommsSettings = "COM3" };
+            var type = new CKT_HelixSerialDeviceType { CommsSettings = "COM 3" };
             Assert.Equal(3u, Settings(type).CommPort);
         }
 
         [Fact]
         public void CloneKeepsPortAndEcho()
         {
-            var type = new CKT_HelixSerialDeviceType { CommsSettings = "COM3", CommsManager = new CKT_CommsManager() };
+            var type = new CKT_HelixSerialDeviceType { CommsSettings = "COM 3", CommsManager = new CKT_CommsManager() };
             Settings(type).EchoOn = false;
             var clone = Assert.IsType<CKT_HelixSerialDeviceType>(type.Clone());
-            Assert.Equal("COM3", clone.CommsSettings);
+            Assert.Equal("COM 3", clone.CommsSettings);
             Assert.Equal(3u, Settings(clone).CommPort);
             Assert.False(Settings(clone).EchoOn);
             Assert.Same(type.CommsManager, clone.CommsManager);
@@ -72,7 +72,7 @@ namespace KTAddIns.Tests
         [Fact]
         public void EchoSettingSurvivesXml()
         {
-            var type = new CKT_HelixSerialDeviceType { CommsSettings = "COM3" };
+            var type = new CKT_HelixSerialDeviceType { CommsSettings = "COM 3" };
             Settings(type).EchoOn = false;
             var xml = new StringBuilder();
             using (var writer = XmlWriter.Create(xml))
@@ -116,7 +116,7 @@ namespace KTAddIns.Tests
                 var manager = new CKT_CommsManager();
                 new CKT_HelixSerialAddIn { theCommsManager = manager }.Connect();
                 var type = (CKT_HelixSerialDeviceType)manager.DeviceTypes[0];
-                type.CommsSettings = "COM7";
+                type.CommsSettings = "COM 7";
                 var device = (IKT_ManagedCommsDevice)Activator.CreateInstance(typeof(CKT_HelixSerialAddIn).Assembly.GetType(type.ProgID));
                 Assert.True(device.Initialise(type.PortConfiguration));
                 Assert.True(device.Open());
