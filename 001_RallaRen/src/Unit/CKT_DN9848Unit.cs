@@ -1111,6 +1111,7 @@ namespace RallaRen.Unit
 			Message.CopyTo(buffer,1);
 			
 			LoadData(ref index, buffer);
+			m_MemoryReceived.Set();
 			
 			if (OnWorkingMemoryReceived != null)
 			{
