@@ -7,8 +7,6 @@ using RallaRen.Unit;
 using KTAddInsExample;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace KTAddIns.Tests
 {
     public class DN9848AppTests
