@@ -10,18 +10,35 @@ namespace RallaRen
 	/// </summary>
 	public static class CKT_DN9848Convert
 	{
+		/// <summary>Rounds a click value to the nearest click within 0..Max.</summary>
+		private static int Clicks(double Value, long Max)
+		{
+			return (int)Math.Max(0, Math.Min(Max, Math.Round(Value)));
+		}
+
+		/// <summary>Clicks 0..Max spread logarithmically over Min..MaxValue.</summary>
+		private static double LogScale(int Clicks, double Min, double MaxValue, int Max)
+		{
+			return Min * Math.Pow(MaxValue / Min, (double)Clicks / Max);
+		}
+
+		/// <summary>The click of Value on a logarithmic scale over Min..MaxValue.</summary>
+		private static int LogClicks(double Value, double Min, double MaxValue, int Max)
+		{
+			return Clicks(Max * Math.Log(Value / Min) / Math.Log(MaxValue / Min), Max);
+		}
+
 		#region Frequency
 		/// <summary>Clicks 0..210 to Hz, logarithmic over 20..20000 Hz.</summary>
 		public static float ByteToFrequency(byte Clicks)
 		{
-			return (float)(SI.PEQFreqMin * Math.Pow(SI.PEQFreqMax / SI.PEQFreqMin, (double)Clicks / CKT_DN9848Constants.INPUT_PEQ_FREQUENCY_MAX));
+			return (float)LogScale(Clicks, SI.PEQFreqMin, SI.PEQFreqMax, CKT_DN9848Constants.INPUT_PEQ_FREQUENCY_MAX);
 		}
 
 		/// <summary>Hz to clicks 0..210.</summary>
 		public static byte FrequencyToByte(float Hz)
 		{
-			double c = CKT_DN9848Constants.INPUT_PEQ_FREQUENCY_MAX * Math.Log(Hz / SI.PEQFreqMin) / Math.Log(SI.PEQFreqMax / SI.PEQFreqMin);
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.INPUT_PEQ_FREQUENCY_MAX, Math.Round(c)));
+			return (byte)LogClicks(Hz, SI.PEQFreqMin, SI.PEQFreqMax, CKT_DN9848Constants.INPUT_PEQ_FREQUENCY_MAX);
 		}
 		#endregion
 
@@ -35,7 +52,7 @@ namespace RallaRen
 		/// <summary>Input PEQ dB to clicks 0..240.</summary>
 		public static byte InputPEQLevelToByte(float dB)
 		{
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.INPUT_PEQ_LEVEL_MAX, Math.Round((dB - SI.PEQInputLevelMin) * 10)));
+			return (byte)Clicks((dB - SI.PEQInputLevelMin) * 10, CKT_DN9848Constants.INPUT_PEQ_LEVEL_MAX);
 		}
 
 		/// <summary>Output PEQ clicks 0..240 to dB, 0.1 dB steps from -12 dB.</summary>
@@ -47,20 +64,19 @@ namespace RallaRen
 		/// <summary>Output PEQ dB to clicks 0..240.</summary>
 		public static byte OutputPEQLevelToByte(float dB)
 		{
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.OUTPUT_PEQ_LEVEL_MAX, Math.Round((dB - SI.PEQOutputLevelMin) * 10)));
+			return (byte)Clicks((dB - SI.PEQOutputLevelMin) * 10, CKT_DN9848Constants.OUTPUT_PEQ_LEVEL_MAX);
 		}
 
 		/// <summary>Clicks 0..15 to octaves, logarithmic over 0.08..3 octaves.</summary>
 		public static float ByteToBandwidth(byte Clicks)
 		{
-			return (float)(SI.PEQ_Bandwidth_Min * Math.Pow(SI.PEQ_Bandwidth_Max / SI.PEQ_Bandwidth_Min, (double)Clicks / CKT_DN9848Constants.INPUT_PEQ_BANDWIDTH_MAX));
+			return (float)LogScale(Clicks, SI.PEQ_Bandwidth_Min, SI.PEQ_Bandwidth_Max, CKT_DN9848Constants.INPUT_PEQ_BANDWIDTH_MAX);
 		}
 
 		/// <summary>Octaves to clicks 0..15.</summary>
 		public static byte BandwidthToByte(float Octaves)
 		{
-			double c = CKT_DN9848Constants.INPUT_PEQ_BANDWIDTH_MAX * Math.Log(Octaves / SI.PEQ_Bandwidth_Min) / Math.Log(SI.PEQ_Bandwidth_Max / SI.PEQ_Bandwidth_Min);
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.INPUT_PEQ_BANDWIDTH_MAX, Math.Round(c)));
+			return (byte)LogClicks(Octaves, SI.PEQ_Bandwidth_Min, SI.PEQ_Bandwidth_Max, CKT_DN9848Constants.INPUT_PEQ_BANDWIDTH_MAX);
 		}
 
 		/// <summary>Clicks 0..15 to the Q of the same filter: Q = sqrt(2^N) / (2^N - 1).</summary>
@@ -82,14 +98,13 @@ namespace RallaRen
 		/// <summary>Clicks 0..31 to all-pass Q, logarithmic over 0.4..6.</summary>
 		public static float ByteToAllPassQ(byte Clicks)
 		{
-			return (float)(SI.AllPassQMin * Math.Pow(SI.AllPassQMax / SI.AllPassQMin, (double)Clicks / CKT_DN9848Constants.ALL_PASS_Q_MAX));
+			return (float)LogScale(Clicks, SI.AllPassQMin, SI.AllPassQMax, CKT_DN9848Constants.ALL_PASS_Q_MAX);
 		}
 
 		/// <summary>All-pass Q to clicks 0..31.</summary>
 		public static byte AllPassQToByte(float Q)
 		{
-			double c = CKT_DN9848Constants.ALL_PASS_Q_MAX * Math.Log(Q / SI.AllPassQMin) / Math.Log(SI.AllPassQMax / SI.AllPassQMin);
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.ALL_PASS_Q_MAX, Math.Round(c)));
+			return (byte)LogClicks(Q, SI.AllPassQMin, SI.AllPassQMax, CKT_DN9848Constants.ALL_PASS_Q_MAX);
 		}
 
 		/// <summary>HPF peak gain clicks 0..60 to dB, 0.1 dB steps.</summary>
@@ -101,7 +116,7 @@ namespace RallaRen
 		/// <summary>HPF peak gain dB to clicks 0..60.</summary>
 		public static byte HPFGainToByte(float dB)
 		{
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.HIGH_PASS_FILTER_GAIN_MAX, Math.Round(dB * 10)));
+			return (byte)Clicks(dB * 10, CKT_DN9848Constants.HIGH_PASS_FILTER_GAIN_MAX);
 		}
 
 		/// <summary>
@@ -131,7 +146,7 @@ namespace RallaRen
 		public static byte HPFSlopeToByte(enHPFType Type, short dB)
 		{
 			double c = dB <= 24 ? Math.Round(dB / 6.0) - 1 : Math.Round(dB / 12.0) + 1;
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.HIGH_PASS_FILTER_SLOPE_MAX, c));
+			return (byte)Clicks(c, CKT_DN9848Constants.HIGH_PASS_FILTER_SLOPE_MAX);
 		}
 
 		/// <summary>LPF slope clicks to dB/octave; the LPF types match the first four HPF types.</summary>
@@ -156,7 +171,7 @@ namespace RallaRen
 		public static byte PhaseAngleToByte(short Degrees)
 		{
 			double c = Degrees / (double)(SI.PhaseAngleMax / CKT_DN9848Constants.PHASE_ANGLE_MAX);
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.PHASE_ANGLE_MAX, Math.Round(c)));
+			return (byte)Clicks(c, CKT_DN9848Constants.PHASE_ANGLE_MAX);
 		}
 		#endregion
 
@@ -170,20 +185,19 @@ namespace RallaRen
 		/// <summary>Compressor threshold dB to clicks 0..310.</summary>
 		public static short ThresholdToShort(float dB)
 		{
-			return (short)Math.Max(0, Math.Min(CKT_DN9848Constants.COMPRESSOR_THRESHOLD_MAX, Math.Round((dB - SI.ThresholdMin) * 10)));
+			return (short)Clicks((dB - SI.ThresholdMin) * 10, CKT_DN9848Constants.COMPRESSOR_THRESHOLD_MAX);
 		}
 
 		/// <summary>Compressor attack clicks 0..147 to ms, logarithmic over 0.004..10000 ms.</summary>
 		public static float ByteToAttack(byte Clicks)
 		{
-			return (float)(SI.AttackMin * Math.Pow(SI.AttackMax / SI.AttackMin, (double)Clicks / CKT_DN9848Constants.COMPRESSOR_ATTACK_MAX));
+			return (float)LogScale(Clicks, SI.AttackMin, SI.AttackMax, CKT_DN9848Constants.COMPRESSOR_ATTACK_MAX);
 		}
 
 		/// <summary>Compressor attack ms to clicks 0..147.</summary>
 		public static byte AttackToByte(float ms)
 		{
-			double c = CKT_DN9848Constants.COMPRESSOR_ATTACK_MAX * Math.Log(ms / SI.AttackMin) / Math.Log(SI.AttackMax / SI.AttackMin);
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.COMPRESSOR_ATTACK_MAX, Math.Round(c)));
+			return (byte)LogClicks(ms, SI.AttackMin, SI.AttackMax, CKT_DN9848Constants.COMPRESSOR_ATTACK_MAX);
 		}
 
 		/// <summary>Compressor release clicks 0..199 to ms, 10 ms steps from 10 ms.</summary>
@@ -195,7 +209,7 @@ namespace RallaRen
 		/// <summary>Compressor release ms to clicks 0..199.</summary>
 		public static byte ReleaseToByte(short ms)
 		{
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.COMPRESSOR_RELEASE_MAX, Math.Round((ms - SI.ReleaseMin) / 10.0)));
+			return (byte)Clicks((ms - SI.ReleaseMin) / 10.0, CKT_DN9848Constants.COMPRESSOR_RELEASE_MAX);
 		}
 
 		/// <summary>
@@ -210,7 +224,7 @@ namespace RallaRen
 		/// <summary>Limiter threshold dB to clicks 0..64.</summary>
 		public static byte LimiterThresholdToByte(float dB)
 		{
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MAX, Math.Round((-60 - dB) * 576 / 60)));
+			return (byte)Clicks((-60 - dB) * 576 / 60, CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MAX);
 		}
 
 		/// <summary>Limiter release clicks 0..249 to 1..250 ms.</summary>
@@ -222,7 +236,7 @@ namespace RallaRen
 		/// <summary>Limiter release ms to clicks 0..249.</summary>
 		public static byte LimiterReleaseToByte(short ms)
 		{
-			return (byte)Math.Max(0, Math.Min(CKT_DN9848Constants.OUTPUT_LIMITER_RELEASE_MAX, ms - SI.LimiterReleaseMin));
+			return (byte)Clicks(ms - SI.LimiterReleaseMin, CKT_DN9848Constants.OUTPUT_LIMITER_RELEASE_MAX);
 		}
 		#endregion
 
@@ -236,7 +250,7 @@ namespace RallaRen
 		/// <summary>Routing dB to clicks 0..401.</summary>
 		public static short LevelToShort(float dB)
 		{
-			return (short)Math.Max(0, Math.Min(CKT_DN9848Constants.OUTPUT_ROUTING_MAX, Math.Round(dB * 10) + CKT_DN9848Constants.OUTPUT_ROUTING_MAX));
+			return (short)Clicks(Math.Round(dB * 10) + CKT_DN9848Constants.OUTPUT_ROUTING_MAX, CKT_DN9848Constants.OUTPUT_ROUTING_MAX);
 		}
 		#endregion
 
@@ -245,6 +259,18 @@ namespace RallaRen
 		// speed of sound in the constants, which grows with the root of the temperature in Kelvin
 		// (273 + C, as MINKELVINVALUE counts it): the factors times sqrt(K) give hundredths of a
 		// metre or an inch a click.
+
+		/// <summary>Delay clicks to the distance sound travels at the temperature in C.</summary>
+		private static float ClicksToDistance(int Clicks, double Factor, int Temperature)
+		{
+			return (float)(Clicks * Factor * Math.Sqrt(273 + Temperature) / 100);
+		}
+
+		/// <summary>A distance to delay clicks 0..Max at the temperature in C.</summary>
+		private static int DistanceToClicks(float Distance, double Factor, int Temperature, long Max)
+		{
+			return Clicks(Distance * 100 / (Factor * Math.Sqrt(273 + Temperature)), Max);
+		}
 
 		/// <summary>Input delay clicks to ms.</summary>
 		public static float IntToInputDelayTime(int Clicks)
@@ -255,33 +281,31 @@ namespace RallaRen
 		/// <summary>Input delay ms to clicks 0..48000.</summary>
 		public static int InputTimeDelayToInt(float ms)
 		{
-			return (int)Math.Max(0, Math.Min(CKT_DN9848Constants.INPUT_DELAY_MAX, Math.Round(ms * CKT_DN9848Constants.SAMPLERATE / 1000.0)));
+			return Clicks(ms * CKT_DN9848Constants.SAMPLERATE / 1000.0, CKT_DN9848Constants.INPUT_DELAY_MAX);
 		}
 
 		/// <summary>Input delay clicks to metres at the temperature in C.</summary>
 		public static float IntToInputDelayMetric(int Clicks, int Temperature)
 		{
-			return (float)(Clicks * CKT_DN9848Constants.INPUTMETRICFACTOR * Math.Sqrt(273 + Temperature) / 100);
+			return ClicksToDistance(Clicks, CKT_DN9848Constants.INPUTMETRICFACTOR, Temperature);
 		}
 
 		/// <summary>Input delay metres to clicks 0..48000 at the temperature in C.</summary>
 		public static int InputMetricDelayToInt(float Metres, int Temperature)
 		{
-			double c = Metres * 100 / (CKT_DN9848Constants.INPUTMETRICFACTOR * Math.Sqrt(273 + Temperature));
-			return (int)Math.Max(0, Math.Min(CKT_DN9848Constants.INPUT_DELAY_MAX, Math.Round(c)));
+			return DistanceToClicks(Metres, CKT_DN9848Constants.INPUTMETRICFACTOR, Temperature, CKT_DN9848Constants.INPUT_DELAY_MAX);
 		}
 
 		/// <summary>Input delay clicks to inches at the temperature in C.</summary>
 		public static float IntToInputDelayImperial(int Clicks, int Temperature)
 		{
-			return (float)(Clicks * CKT_DN9848Constants.INPUTIMPERIALFACTOR * Math.Sqrt(273 + Temperature) / 100);
+			return ClicksToDistance(Clicks, CKT_DN9848Constants.INPUTIMPERIALFACTOR, Temperature);
 		}
 
 		/// <summary>Input delay inches to clicks 0..48000 at the temperature in C.</summary>
 		public static int InputImperialDelayToInt(float Inches, int Temperature)
 		{
-			double c = Inches * 100 / (CKT_DN9848Constants.INPUTIMPERIALFACTOR * Math.Sqrt(273 + Temperature));
-			return (int)Math.Max(0, Math.Min(CKT_DN9848Constants.INPUT_DELAY_MAX, Math.Round(c)));
+			return DistanceToClicks(Inches, CKT_DN9848Constants.INPUTIMPERIALFACTOR, Temperature, CKT_DN9848Constants.INPUT_DELAY_MAX);
 		}
 
 		/// <summary>Output delay clicks to ms.</summary>
@@ -293,33 +317,31 @@ namespace RallaRen
 		/// <summary>Output delay ms to clicks 0..57600.</summary>
 		public static int OutputTimeDelayToInt(float ms)
 		{
-			return (int)Math.Max(0, Math.Min(CKT_DN9848Constants.OUTPUT_DELAY_MAX, Math.Round(ms * CKT_DN9848Constants.QSAMPLERATE / 1000.0)));
+			return Clicks(ms * CKT_DN9848Constants.QSAMPLERATE / 1000.0, CKT_DN9848Constants.OUTPUT_DELAY_MAX);
 		}
 
 		/// <summary>Output delay clicks to metres at the temperature in C.</summary>
 		public static float IntToOutputDelayMetric(int Clicks, int Temperature)
 		{
-			return (float)(Clicks * CKT_DN9848Constants.OUTPUTMETRICFACTOR * Math.Sqrt(273 + Temperature) / 100);
+			return ClicksToDistance(Clicks, CKT_DN9848Constants.OUTPUTMETRICFACTOR, Temperature);
 		}
 
 		/// <summary>Output delay metres to clicks 0..57600 at the temperature in C.</summary>
 		public static int OutputMetricDelayToInt(float Metres, int Temperature)
 		{
-			double c = Metres * 100 / (CKT_DN9848Constants.OUTPUTMETRICFACTOR * Math.Sqrt(273 + Temperature));
-			return (int)Math.Max(0, Math.Min(CKT_DN9848Constants.OUTPUT_DELAY_MAX, Math.Round(c)));
+			return DistanceToClicks(Metres, CKT_DN9848Constants.OUTPUTMETRICFACTOR, Temperature, CKT_DN9848Constants.OUTPUT_DELAY_MAX);
 		}
 
 		/// <summary>Output delay clicks to inches at the temperature in C.</summary>
 		public static float IntToOutputDelayImperial(int Clicks, int Temperature)
 		{
-			return (float)(Clicks * CKT_DN9848Constants.OUTPUTIMPERIALFACTOR * Math.Sqrt(273 + Temperature) / 100);
+			return ClicksToDistance(Clicks, CKT_DN9848Constants.OUTPUTIMPERIALFACTOR, Temperature);
 		}
 
 		/// <summary>Output delay inches to clicks 0..57600 at the temperature in C.</summary>
 		public static int OutputImperialDelayToInt(float Inches, int Temperature)
 		{
-			double c = Inches * 100 / (CKT_DN9848Constants.OUTPUTIMPERIALFACTOR * Math.Sqrt(273 + Temperature));
-			return (int)Math.Max(0, Math.Min(CKT_DN9848Constants.OUTPUT_DELAY_MAX, Math.Round(c)));
+			return DistanceToClicks(Inches, CKT_DN9848Constants.OUTPUTIMPERIALFACTOR, Temperature, CKT_DN9848Constants.OUTPUT_DELAY_MAX);
 		}
 		#endregion
 	}
