@@ -28,6 +28,7 @@ using System;
 using System.Collections.Generic;
 using KTMidas;
 using KTMidas.Comms;
+using KTMidas.UtilityClasses;
 
 namespace KT_Protocol
 {
@@ -238,8 +239,8 @@ namespace KT_Protocol
 
         private static void PutShort(byte[] Frame, int Offset, short Value)
         {
-            Frame[Offset] = (byte)((Value >> 8) & 0xFF);
-            Frame[Offset + 1] = (byte)(Value & 0xFF);
+            Frame[Offset] = CKT_Byte.HIBYTE(Value);
+            Frame[Offset + 1] = CKT_Byte.LOBYTE(Value);
         }
 
         private static short GetShort(byte[] Frame, int Offset)
