@@ -81,7 +81,7 @@ namespace KTAddIns.Tests
             input.PEQFilters.OnChanged += (c, n, l, lc, f, fc, b, bc, s) => seen.Add("peq " + n);
             input.Compressor.OnCompressorChanged += (c, t, tc, a, ac, r, rc, ra, rac, k, i) => { seen.Add("compressor"); return true; };
             input.Name = "Kick";
-            input.Gain = 3.0f;
+            input.Gain = -20f;
             input.Delay = 10;
             input.Mute = !input.Mute;
             input.PEQFilters.set_Level(11, -6.0f);
@@ -89,7 +89,7 @@ namespace KTAddIns.Tests
             input.PEQFilters.set_ShelfType(11, PEQFilterShelfType.Shelf_12dB);
             input.Compressor.Threshold = 5;
             Assert.Equal("Kick", input.Name);
-            Assert.Equal(3.0f, input.Gain, 1);
+            Assert.Equal(201, input.GainClick);
             Assert.Equal(10f, input.Delay, 1);
             Assert.Equal(-6.0f, input.PEQFilters.get_Level(11), 1);
             Assert.Equal(100f, input.PEQFilters.get_Frequency(11), 0);
@@ -115,8 +115,9 @@ namespace KTAddIns.Tests
             unit.OnOutputChannelMuteChanged += (c, m) => seen.Add("mute " + c);
             unit.OnOutputChannelInvertPhaseChanged += (c, i) => seen.Add("invert " + c + " " + i);
             unit.OnOutputRoutingChanged += (c, a, b, cc, d, r1, r2, r3, r4) => seen.Add("routing " + c);
+            output.Limiter.OnLimiterChanged += (c, t, tc, r, rc, k, b) => { seen.Add("limiter " + tc); return true; };
             output.Name = "Sub";
-            output.Level = -3.0f;
+            output.Level = -30f;
             output.Delay = 2.0f;
             output.Mute = !output.Mute;
             output.InvertPhase = true;
@@ -129,15 +130,15 @@ namespace KTAddIns.Tests
             output.Phase.Angle = 90;
             output.PEQFilters.set_Level(5, 3.0f);
             output.Compressor.Threshold = 5;
-            output.Limiter.Threshold_Clicks = 10;
-            Assert.Equal(new object[] { "Sub", -3.0f, 2.0f, true, 0.0f, enHPFType.Butterworth, enLPFType.LinkwitzReily, enAllPassEnabled.Second, (short)90, 3.0f },
-                new object[] { output.Name, output.Level, output.Delay, output.InvertPhase, output.get_Routing(1), output.HPF.Type, output.LPF.Type,
+            output.Limiter.Threshold = -63f;
+            Assert.Equal(new object[] { "Sub", 2.0f, true, 0.0f, enHPFType.Butterworth, enLPFType.LinkwitzReily, enAllPassEnabled.Second, (short)90, 3.0f },
+                new object[] { output.Name, output.Delay, output.InvertPhase, output.get_Routing(1), output.HPF.Type, output.LPF.Type,
                     output.AllPassFilter.Enabled, output.Phase.Angle, output.PEQFilters.get_Level(5) });
             Assert.Equal(100f, output.HPF.Frequency, 0);
             Assert.InRange(output.LPF.Frequency, 4800f, 5200f);
             Assert.Equal(5f, output.Compressor.Threshold, 1);
-            Assert.Equal(10, output.Limiter.Threshold_Clicks);
-            Assert.Equal(new[] { "name 7 Sub", "level/delay 7", "level/delay 7", "mute 7", "invert 7 True", "routing 7" }, seen.ToArray());
+            Assert.Equal(101, output.LevelClick);
+            Assert.Equal(new[] { "name 7 Sub", "level/delay 7", "level/delay 7", "mute 7", "invert 7 True", "routing 7", "limiter 29" }, seen.ToArray());
             app.Dispose();
         }
 

@@ -211,9 +211,8 @@ namespace RallaRen.Unit
 				// the stored clicks.
 				if(value != ((float)(m_GainClicks/10.0f)-40.1f)) // Not a mistake, do not return as there are issues with the Gui.
 				{
-					// The cast truncates toward zero. Setting +0.05 dB gives (40.15 * 10) = 401.5,
-					// which is stored as 401 clicks.
-					m_GainClicks = (short)((value + 40.1f) * 10);
+					// Rounded to the nearest click, so -20 dB is stored as 201 clicks.
+					m_GainClicks = (short)Math.Round((value + 40.1f) * 10);
 					m_GainDiff = 0;
 					Changed();
 					SendMessage(DN9848Message.SetInputGain, false);

@@ -181,10 +181,9 @@ namespace RallaRen.Unit {
                 // The float form is compared to avoid a resend when the value is unchanged.
                 if (value != ((float)m_LevelClicks / 10f) - 40.1f)
                 {
-                    // The cast truncates toward zero and the value is not range-checked here,
-                    // unlike LevelClick. The accumulated overshoot is cleared because this is an
-                    // absolute set.
-                    m_LevelClicks = (short)((value + 40.1f) * 10f);
+                    // Rounded to the nearest click and not range-checked here, unlike LevelClick.
+                    // The accumulated overshoot is cleared because this is an absolute set.
+                    m_LevelClicks = (short)Math.Round((value + 40.1f) * 10f);
                     m_LevelDiff = 0;
                     SendMessage(DN9848Message.SetOutputGain, false);
                     Changed();

@@ -97,9 +97,11 @@ namespace RallaRen.Unit
 			set       
 			{
 				
-				// The accepted range is checked against 0 to 64 before LimiterThresholdToByte
-				// converts the value.
-				if (CKT_Ranges.InRange(ref value, (short)0, (short)64))
+				// The accepted range is the dB of click 64 to the dB of click 0, checked before
+				// LimiterThresholdToByte converts the value.
+				if (CKT_Ranges.InRange(ref value,
+					CKT_DN9848Convert.ByteToLimiterThreshold(CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MAX),
+					CKT_DN9848Convert.ByteToLimiterThreshold(0)))
 				{
 					byte c = CKT_DN9848Convert.LimiterThresholdToByte(value);
 					if (this.m_Threshold != c)
