@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using System.Xml;
 using KTMidas;
 using RallaRen;
 using RallaRen.Group;
@@ -139,6 +141,9 @@ namespace KTAddIns.Tests
             Assert.Equal(5f, output.Compressor.Threshold, 1);
             Assert.Equal(101, output.LevelClick);
             Assert.Equal(new[] { "name 7 Sub", "level/delay 7", "level/delay 7", "mute 7", "invert 7 True", "routing 7", "limiter 29" }, seen.ToArray());
+            output.Phase.OnPhaseChanged += (c, a, ac, r) => { seen.Add("phase " + ac); return true; };
+            output.Phase.change_Angle(2);
+            Assert.Equal("phase " + output.Phase.Angle_Clicks, seen.Last());
             app.Dispose();
         }
 
@@ -150,7 +155,10 @@ namespace KTAddIns.Tests
             IKT_DN9848Unit first = app.CreateUnit(doc), second = app.CreateUnit(doc);
             var locks = new List<string>();
             second.OnLockFlagsChanged += (l, p) => locks.Add(l + " " + p);
+            second.IsDirty = false;
             second.UnitName = "Stage Left";
+            Assert.True(second.IsDirty);
+            Assert.Equal("Stage Left", second.get_OutputChannel(7).UnitName);
             second.NextUnitNumber();
             Assert.Equal(3, second.UnitNumber);
             second.PreviousUnitNumber();
@@ -199,6 +207,13 @@ namespace KTAddIns.Tests
             index = 0;
             Assert.True(other.Load(ref index, map));
             Assert.Equal(4.0f, other.get_InputChannel(0).Gain, 1);
+            var two = new byte[2 * 898];
+            index = 0;
+            Assert.True(unit[2].SaveMemory(ref index, two) && unit[36].SaveMemory(ref index, two));
+            index = 898;
+            Assert.True(unit[1].LoadMemory(ref index, two));
+            Assert.Equal(unit[36].RawMemory.Skip(1), unit[1].RawMemory.Skip(1));
+            Assert.False(unit[1].SaveMemory(ref index, new byte[10]));
             Assert.True(unit.ResetMemory(enMemoryType.User, 2));
             Assert.Equal(unit[0].RawMemory.Skip(1), unit[2].RawMemory.Skip(1));
             unit[36].MemoryName = "Last";
@@ -244,6 +259,70 @@ namespace KTAddIns.Tests
             app.Shutdown();
             Assert.Empty(app.GroupDetails(first.get_InputChannel(2).ID));
             app.Dispose();
+        }
+
+        [Fact]
+        public void GroupListsHoldOnlyTheirOwnChannels()
+        {
+            var doc = new CKT_HostDocument();
+            var app = new CKT_DN9848App();
+            IKT_DN9848Unit first = app.CreateUnit(doc), second = app.CreateUnit(doc);
+            var inputs = (IKT_InputGroup)app.CreateGroup(enGroupType.Input);
+            var outputs = (IKT_OutputGroup)app.CreateGroup(enGroupType.Output);
+            // each group gets a member of the other kind between its two channels
+            inputs.AddItem(first.get_InputChannel(1));
+            outputs.AddItem(first.get_OutputChannel(1));
+            app.GroupManager.AddRelationship(inputs.ID, first.get_OutputChannel(0).ID);
+            app.GroupManager.AddRelationship(outputs.ID, first.get_InputChannel(0).ID);
+            inputs.AddItem(second.get_InputChannel(1));
+            outputs.AddItem(second.get_OutputChannel(1));
+            var ins = new[] { first.get_InputChannel(1), second.get_InputChannel(1) };
+            var outs = new[] { first.get_OutputChannel(1), second.get_OutputChannel(1) };
+            Assert.Equal(ins, inputs.Items);
+            Assert.Equal(ins.Select(c => c.PEQFilters), inputs.PEQs);
+            Assert.Equal(ins.Select(c => c.Compressor), inputs.Compressors);
+            Assert.Equal(outs, outputs.Items);
+            Assert.Equal(outs.Select(c => c.PEQFilters), outputs.PEQs);
+            Assert.Equal(outs.Select(c => c.Compressor), outputs.Compressors);
+            Assert.Equal(outs.Select(c => c.Limiter), outputs.Limiters);
+            Assert.Equal(outs.Select(c => c.HPF), outputs.HPF);
+            Assert.Equal(outs.Select(c => c.LPF), outputs.LPF);
+
+            // the member of the other kind moves up into the slot the first channel held
+            inputs.RemoveItem(first.get_InputChannel(1));
+            outputs.RemoveItem(first.get_OutputChannel(1));
+            Assert.Equal(new[] { second.get_InputChannel(1) }, inputs.Items);
+            Assert.Equal(new[] { second.get_OutputChannel(1) }, outputs.Items);
+
+            first.set_Locks(enPanelLock.FullLock, false);
+            Assert.Equal(3, inputs.UnassignedItems.Length);
+            Assert.Equal(7, outputs.UnassignedItems.Length);
+            app.Dispose();
+        }
+
+        [Fact]
+        public void GroupsFromANewerOrBrokenFileAreNotLoadedAndAFailedWriteIsReported()
+        {
+            var app = new CKT_DN9848App();
+            var unit = app.CreateUnit(new CKT_HostDocument());
+            var group = (IKT_OutputGroup)app.CreateGroup(enGroupType.Output);
+            group.AddItem(unit.get_OutputChannel(0));
+            string xml = HostDocumentXml.Save(app);
+            var closed = XmlWriter.Create(new StringBuilder());
+            closed.Close();
+            Assert.False(group.WriteXML(closed));
+            app.Dispose();
+
+            foreach (string attributes in new[] { "Ver=\"2\" ID=\"0\"", "Ver=\"1\" ID=\"x\"" })
+            {
+                var loaded = new CKT_DN9848App();
+                var groups = new List<IKT_Group>();
+                loaded.OnDN9848GroupLoaded += (type, g) => groups.Add(g);
+                HostDocumentXml.Load(loaded, new CKT_HostDocument(), xml.Replace("<Group Ver=\"1\" ID=\"0\"", "<Group " + attributes));
+                Assert.Empty(groups);
+                Assert.Single(loaded.Units);
+                loaded.Dispose();
+            }
         }
 
         [Fact]

@@ -32,6 +32,20 @@ namespace KTAddIns.Tests
             return Unit;
         }
 
+        /// <summary>The socket, keeping the function code of every request the unit writes to it.</summary>
+        private class RecordingSocket : IKT_ManagedCommsDevice
+        {
+            public readonly CKT_Socket Socket = new CKT_Socket();
+            public readonly List<int> Sent = new List<int>();
+            public bool SendMsg(byte[] Buffer, int ReceiveLength) { lock (Sent) Sent.Add((Buffer[6] << 8) | Buffer[7]); return Socket.SendMsg(Buffer, ReceiveLength); }
+            public bool ReceiveMsg(ref byte[] Buffer, short Timeout) { return Socket.ReceiveMsg(ref Buffer, Timeout); }
+            public bool Open() { return Socket.Open(); }
+            public bool Close() { return Socket.Close(); }
+            public enPortStatus Status { get { return Socket.Status; } }
+            public bool Initialise(IKT_ManagedPortConfiguration Configuration) { return true; }
+            public IKT_ManagedCommsDevice Clone() { return Socket.Clone(); }
+        }
+
         private static byte[] WorkingMemory(IKT_DN9848Unit Unit)
         {
             byte[] Map = new byte[898];
@@ -100,6 +114,33 @@ namespace KTAddIns.Tests
             Assert.True(Unit.ReadMemoryFromUnit(-1));
             Assert.Equal(1, Reloads);
             Assert.Equal("FILL", Unit.get_OutputChannel(3).Name);
+        }
+
+        [Fact]
+        public void ClonesSendNoDefaultsAndACopyStandsApartFromItsSource()
+        {
+            RecordingSocket Device = new RecordingSocket();
+            IKT_DN9848Unit Unit = m_App.CreateUnit(m_Doc);
+            Unit.CommsDevice = Device;
+            Assert.True(Unit.GoOnline(KT_SynchroniseOption.ID_SETALL));
+            Unit.Metering = false;
+            IKT_DN9848OutputChannel Output = Unit.get_OutputChannel(2);
+            lock (Device.Sent) Device.Sent.Clear();
+
+            Output.AllPassFilter.Clone();
+            Output.Limiter.Clone();
+            Output.Compressor.Clone();
+            Output.LPF.Clone();
+            Output.HPF.Clone();
+            Output.PEQFilters.Clone(0);
+            Output.PEQFilters.CloneAll();
+            lock (Device.Sent) Assert.Empty(Device.Sent);
+
+            CKT_PEQFilters Source = (CKT_PEQFilters)Output.PEQFilters;
+            IKT_PEQFilters Copy = new CKT_PEQFilters(ref Source);
+            Assert.True(Copy.set_Level(0, 3.0f));
+            Assert.Equal(3.0f, Copy.get_Level(0), 1);
+            Assert.Equal(0.0f, Source.get_Level(0), 1);
         }
 
         [Fact]

@@ -400,14 +400,13 @@ namespace RallaRen
 		/// <param name="newDefaultTemp">The new Default temperature</param>
 		private void CKT_DN9848Constants_OnDefaultTemperatureChanged(int newDefaultTemp)
 		{
-			// Units are updated only when someone is subscribed to TemperatureChangedEvent.
 			if (TemperatureChangedEvent != null)
 			{
                 TemperatureChangedEvent(newDefaultTemp);
-			    foreach (IKT_DN9848Unit Unit in m_UnitList)
-			    {
-				    Unit.Temperature = (short) newDefaultTemp;
-			    }
+			}
+			foreach (IKT_DN9848Unit Unit in m_UnitList)
+			{
+				Unit.Temperature = (short) newDefaultTemp;
 			}
 		}
 

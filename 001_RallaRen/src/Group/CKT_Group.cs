@@ -182,6 +182,7 @@ namespace RallaRen.Group
 			catch (Exception ex)
 			{
 				CKT_ErrorObject.AddError(KT_ErrorSeverity.Fatal, ex.Message, "Write File", "DocTemplate.WriteXML", "KTMidas");
+				bReturn = false;
 			}
 
 			return bReturn;
@@ -240,16 +241,17 @@ namespace RallaRen.Group
 							xmlFileReader.MoveToNextAttribute();
 							m_Sections = Byte.Parse(xmlFileReader.Value);
 						}
+						bReturn = true;
 					}
 		
 					// set the cursor down
 					xmlFileReader.Read();
-					bReturn = true;
 				}
 			}
 			catch (Exception ex)
 			{
 				CKT_ErrorObject.AddError(KT_ErrorSeverity.Fatal, ex.Message, "Read File", "DocTemplate.ReadXML", "KTMidas");
+				bReturn = false;
 			}
 
 			return bReturn;

@@ -134,7 +134,7 @@ namespace RallaRen.Group
 			IKT_GroupItem[]	GroupItems = m_GroupManager.GetGroupItems(m_ID);
 
 			// Member slots follow the order of positions in GetGroupItems. A member that is not an
-			// input channel leaves its slot unchanged.
+			// input channel leaves its slot empty.
 			for(int i = 0 ; i < GroupItems.Length ; i++)
 			{
 				// cast and add to list
@@ -152,8 +152,14 @@ namespace RallaRen.Group
 					}
 
 					// load items from channel
-					m_PEQs[i] = Items[i].PEQFilters;
-					m_Compressors[i] = Items[i].Compressor;
+					m_PEQs[i] = m_Items[i].PEQFilters;
+					m_Compressors[i] = m_Items[i].Compressor;
+				}
+				else
+				{
+					m_Items[i] = null;
+					m_PEQs[i] = null;
+					m_Compressors[i] = null;
 				}
 			}
 			
@@ -180,8 +186,7 @@ namespace RallaRen.Group
 		/// 
 		public IKT_DN9848InputChannel[] Items
 		{
-			// Counts the non-null slots and copies that many from the front. This assumes the
-			// filled slots are all at the start.
+			// Counts the non-null slots and copies them, in slot order, to the front.
 			get
 			{
 				int		Count = 0;
@@ -196,11 +201,11 @@ namespace RallaRen.Group
 				}
 
 				IKT_DN9848InputChannel[]	Items = new IKT_DN9848InputChannel[Count];
-				for(i = 0 ; i < Count ; i++)
+				for(i = 0, Count = 0 ; i < m_Items.Length ; i++)
 				{
 					if(m_Items[i] != null)
 					{
-						Items[i] = m_Items[i];
+						Items[Count++] = m_Items[i];
 					}
 				}
 
@@ -264,8 +269,8 @@ namespace RallaRen.Group
 						}
 					}
 				}
-				// When some input channels are excluded by the filters above, the trailing entries
-				// stay null.
+				// Input channels excluded by the filters above are left out of the list.
+				Array.Resize(ref UnassignedItems, Index);
 				return UnassignedItems;
 			}
 		}
@@ -293,11 +298,11 @@ namespace RallaRen.Group
 					}
 				}
 				IKT_PEQFilters[]	PEQs = new IKT_PEQFilters[Count];
-				for(i = 0 ; i < Count ; i++)
+				for(i = 0, Count = 0 ; i < m_PEQs.Length ; i++)
 				{
 					if(m_PEQs[i] != null)
 					{
-						PEQs[i] = m_PEQs[i];
+						PEQs[Count++] = m_PEQs[i];
 					}
 				}
 
@@ -326,11 +331,11 @@ namespace RallaRen.Group
 					}
 				}
 				IKT_Compressor[]	Compressors = new IKT_Compressor[Count];
-				for(i = 0 ; i < Count ; i++)
+				for(i = 0, Count = 0 ; i < m_Compressors.Length ; i++)
 				{
 					if(m_Compressors[i] != null)
 					{
-						Compressors[i] = m_Compressors[i];
+						Compressors[Count++] = m_Compressors[i];
 					}
 				}
 

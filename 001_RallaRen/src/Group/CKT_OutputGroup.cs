@@ -81,9 +81,9 @@ namespace RallaRen.Group {
                 }
 
                 Unit.IKT_DN9848OutputChannel[] Source = new RallaRen.Unit.IKT_DN9848OutputChannel[ItemsCount];
-                for (int lp = 0; lp < ItemsCount; lp++) {
+                for (int lp = 0, Index = 0; lp < m_Items.Length; lp++) {
                     if (m_Items[lp] != null) {
-                        Source[lp] = m_Items[lp];
+                        Source[Index++] = m_Items[lp];
                     }
                 }
                 return (Source);
@@ -101,9 +101,9 @@ namespace RallaRen.Group {
                 }
 
                 Unit.IKT_HPF[] Source = new RallaRen.Unit.IKT_HPF[ItemsCount];
-                for (int lp = 0; lp < ItemsCount; lp++) {
+                for (int lp = 0, Index = 0; lp < m_HPFs.Length; lp++) {
                     if (m_HPFs[lp] != null) {
-                        Source[lp] = m_HPFs[lp];
+                        Source[Index++] = m_HPFs[lp];
                     }
                 }
                 return (Source);
@@ -121,9 +121,9 @@ namespace RallaRen.Group {
                 }
 
                 Unit.IKT_LPF[] Source = new RallaRen.Unit.IKT_LPF[ItemsCount];
-                for (int lp = 0; lp < ItemsCount; lp++) {
+                for (int lp = 0, Index = 0; lp < m_LPFs.Length; lp++) {
                     if (m_LPFs[lp] != null) {
-                        Source[lp] = m_LPFs[lp];
+                        Source[Index++] = m_LPFs[lp];
                     }
                 }
                 return (Source);
@@ -141,9 +141,9 @@ namespace RallaRen.Group {
                 }
 
                 Unit.IKT_PEQFilters[] Source = new RallaRen.Unit.IKT_PEQFilters[ItemsCount];
-                for (int lp = 0; lp < ItemsCount; lp++) {
+                for (int lp = 0, Index = 0; lp < m_PEQs.Length; lp++) {
                     if (m_PEQs[lp] != null) {
-                        Source[lp] = m_PEQs[lp];
+                        Source[Index++] = m_PEQs[lp];
                     }
                 }
                 return (Source);
@@ -161,9 +161,9 @@ namespace RallaRen.Group {
                 }
 
                 Unit.IKT_Compressor[] Source = new RallaRen.Unit.IKT_Compressor[ItemsCount];
-                for (int lp = 0; lp < ItemsCount; lp++) {
+                for (int lp = 0, Index = 0; lp < m_Compressors.Length; lp++) {
                     if (m_Compressors[lp] != null) {
-                        Source[lp] = m_Compressors[lp];
+                        Source[Index++] = m_Compressors[lp];
                     }
                 }
                 return (Source);
@@ -181,9 +181,9 @@ namespace RallaRen.Group {
                 }
 
                 Unit.IKT_Limiter[] Source = new RallaRen.Unit.IKT_Limiter[ItemsCount];
-                for (int lp = 0; lp < ItemsCount; lp++) {
+                for (int lp = 0, Index = 0; lp < m_Limiters.Length; lp++) {
                     if (m_Limiters[lp] != null) {
-                        Source[lp] = m_Limiters[lp];
+                        Source[Index++] = m_Limiters[lp];
                     }
                 }
                 return (Source);
@@ -228,6 +228,7 @@ namespace RallaRen.Group {
                         }
                     }
                 }
+                Array.Resize(ref Items, Count);
                 return (Items);
             }
         }
@@ -297,11 +298,18 @@ namespace RallaRen.Group {
                         ((Unit.IKT_DN9848OutputChannel)Source[lp]).set_InFiltersGroup(true, this);
                     }
 
-                    m_PEQs[lp] = Items[lp].PEQFilters;
-                    m_Compressors[lp] = Items[lp].Compressor;
-                    m_Limiters[lp] = Items[lp].Limiter;
-                    m_HPFs[lp] = Items[lp].HPF;
-                    m_LPFs[lp] = Items[lp].LPF;
+                    m_PEQs[lp] = m_Items[lp].PEQFilters;
+                    m_Compressors[lp] = m_Items[lp].Compressor;
+                    m_Limiters[lp] = m_Items[lp].Limiter;
+                    m_HPFs[lp] = m_Items[lp].HPF;
+                    m_LPFs[lp] = m_Items[lp].LPF;
+                } else {
+                    m_Items[lp] = null;
+                    m_PEQs[lp] = null;
+                    m_Compressors[lp] = null;
+                    m_Limiters[lp] = null;
+                    m_HPFs[lp] = null;
+                    m_LPFs[lp] = null;
                 }
             }
             for (int lp = Source.Length; lp < m_Items.Length; lp++) {

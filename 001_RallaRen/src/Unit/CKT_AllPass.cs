@@ -194,9 +194,11 @@ namespace RallaRen.Unit {
 
         /// <summary>Copy settings into newly created object.</summary>
         public IKT_AllPass Clone() {
-            CKT_AllPass Result = new CKT_AllPass(m_ChannelNumber, m_MsgObj);
+            // Made without the messaging object, so its Reset sends no defaults over this channel.
+            CKT_AllPass Result = new CKT_AllPass(m_ChannelNumber, null);
 
             if (Result != null) {
+                Result.m_MsgObj = m_MsgObj;
                 Result.m_Frequency = m_Frequency;
                 Result.m_Q = m_Q;
                 Result.m_Enabled = m_Enabled;

@@ -243,10 +243,12 @@ namespace RallaRen.Unit
         /// <returns>A clone of this <see cref="IKT_Compressor"/> object.</returns>
         public IKT_Compressor Clone()
         {
-            CKT_Compressor Reply = new CKT_Compressor(m_ChannelType, m_ChannelNumber, m_MsgObj);
+            // Made without the messaging object, so its Reset sends no defaults on this channel.
+            CKT_Compressor Reply = new CKT_Compressor(m_ChannelType, m_ChannelNumber, null);
 
             if (Reply != null)
             {
+                Reply.m_MsgObj = m_MsgObj;
                 Reply.m_Threshold = m_Threshold;
                 Reply.m_Attack = m_Attack;
                 Reply.m_Release = m_Release;

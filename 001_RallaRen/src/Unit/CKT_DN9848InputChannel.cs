@@ -410,7 +410,7 @@ namespace RallaRen.Unit
 				Index += 1;	
 			}
 
-			return(true);
+			return(bRet);
 		}
 
 		/// <summary>

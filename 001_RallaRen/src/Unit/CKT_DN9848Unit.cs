@@ -251,25 +251,24 @@ namespace RallaRen.Unit
                 if (m_UnitName != value)
                 {
                     m_UnitName = value;
- 
+                    m_bIsDirty = true;
+                    m_bWorkingMemoryLowercase = true;
+
                     if (OnUnitNameChanged != null)
                     {
-                        m_bIsDirty = true;
-                        m_bWorkingMemoryLowercase = true;
-
                         OnUnitNameChanged(m_UnitName);
-                        m_PortConfig.UnitName = m_UnitName;
-
-                        for (int chan = 0; chan < 4; chan++)
-                        {
-                            m_arrInputs[chan].UnitName = m_UnitName;
-                        }
-                        for (int chan = 0; chan < 8; chan++)
-                        {
-                            m_arrOutputs[chan].UnitName = m_UnitName;
-                        }
-                        SendMessage(DN9848Message.SetUnitName);
                     }
+                    m_PortConfig.UnitName = m_UnitName;
+
+                    for (int chan = 0; chan < 4; chan++)
+                    {
+                        m_arrInputs[chan].UnitName = m_UnitName;
+                    }
+                    for (int chan = 0; chan < 8; chan++)
+                    {
+                        m_arrOutputs[chan].UnitName = m_UnitName;
+                    }
+                    SendMessage(DN9848Message.SetUnitName);
                 }
 
             }

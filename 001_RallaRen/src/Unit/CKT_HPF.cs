@@ -473,11 +473,12 @@ namespace RallaRen.Unit
 
 		public IKT_HPF Clone()
 		{
-			// The new object's constructor calls Reset, which sends default values on this channel
-			// before the fields below are assigned. The copied values themselves are not sent.
-			CKT_HPF HPFRetVal = new CKT_HPF((short)m_ChannelNumber,m_MsgObj);
+			// Made without the messaging object, so the constructor's Reset sends no defaults on
+			// this channel. The copied values below match what the device holds.
+			CKT_HPF HPFRetVal = new CKT_HPF((short)m_ChannelNumber,null);
 			if (HPFRetVal != null)
 			{
+				HPFRetVal.m_MsgObj = m_MsgObj;
 				HPFRetVal.m_Frequency = m_Frequency;
 				HPFRetVal.m_Type = m_Type;
 				HPFRetVal.m_Slope = m_Slope;

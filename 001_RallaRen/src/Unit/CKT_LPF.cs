@@ -392,11 +392,12 @@ namespace RallaRen.Unit
         /// <returns></returns>
         public IKT_LPF Clone()
         {
-            // The channel constructor runs Reset, which sends default settings for this channel to
-            // the device. The copied fields below are set directly and are not sent.
-            CKT_LPF lpf = new CKT_LPF((short)m_ChannelNumber, m_MsgObj);
+            // Made without the messaging object, so the constructor's Reset sends no defaults for
+            // this channel. The copied fields below match what the device holds.
+            CKT_LPF lpf = new CKT_LPF((short)m_ChannelNumber, null);
             if (lpf != null)
             {
+                lpf.m_MsgObj = m_MsgObj;
                 lpf.m_Frequency = m_Frequency;
                 lpf.m_Type = m_Type;
                 lpf.m_Slope = m_Slope;

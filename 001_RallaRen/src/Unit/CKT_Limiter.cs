@@ -399,11 +399,12 @@ namespace RallaRen.Unit
 		/// <returns></returns>
 		public IKT_Limiter Clone()
 		{
-			// The constructor's Reset sends default values on this channel. The fields copied
-			// below are not sent, and the remainders stay zero.
-			CKT_Limiter r = new CKT_Limiter(m_ChannelNumber,m_MsgObj);
+			// Made without the messaging object, so the constructor's Reset sends no defaults on
+			// this channel. The copy holds what the unit holds, and the remainders stay zero.
+			CKT_Limiter r = new CKT_Limiter(m_ChannelNumber,null);
 			if (r != null)
 			{
+				r.m_MsgObj		= this.m_MsgObj;
 				r.m_Threshold	= this.m_Threshold;
 				r.m_Release		= this.m_Release;
 				r.m_Knee		= this.m_Knee;

@@ -86,7 +86,7 @@ namespace RallaRen.Unit
             {
                 // LoadMemory replaces the whole image with a copy of the blank array. The name it
                 // reads is overwritten just below.
-                int TempIndex = 1;
+                int TempIndex = 0;
                 LoadMemory(ref TempIndex, CKT_DN9848Constants.g_BLANKMEMORY);
             }
             //a useful name
@@ -117,8 +117,9 @@ namespace RallaRen.Unit
             //keep a record of where we got it from
             int LocalIndex = Index;
 
-            //store the entire byte sequence to use at save time.
-            m_MemoryStream = (byte[])DataStream.Clone();         
+            //store this memory's 898 bytes of the sequence to use at save time.
+            m_MemoryStream = new byte[898];
+            Array.Copy(DataStream, Index, m_MemoryStream, 0, 898);
 
             //increment the index beyond the mixer part.
             //it will be covered when the UnitMixer creates a new
@@ -140,8 +141,8 @@ namespace RallaRen.Unit
             }
             m_MemoryName = Str.ToString().TrimEnd(' ');
 
-            // The image kept is the whole DataStream array. Index advances by exactly 898 from
-            // where it started.
+            // The image kept is the 898 bytes from where Index started, and Index advances by
+            // exactly 898.
             Index = LocalIndex + 898;
 
             if (OnMemoryDataChanged != null)
@@ -188,6 +189,7 @@ namespace RallaRen.Unit
             }
             catch (Exception )
             {
+                RetVal = false;
             }
             return RetVal;
         }

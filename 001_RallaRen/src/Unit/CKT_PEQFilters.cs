@@ -93,11 +93,17 @@ namespace RallaRen.Unit
         // copy constructor
 		public CKT_PEQFilters(ref CKT_PEQFilters RHS)
 		{
+            m_ChanType = RHS.m_ChanType;
+            m_MaxPEQs = RHS.m_MaxPEQs;
+            m_ChannelNumber = RHS.m_ChannelNumber;
             BandwidthUnits = RHS.BandwidthUnits;
-            m_Levels = RHS.m_Levels;
-            m_Frequencies = RHS.m_Frequencies;
-            m_BandwidthQs = RHS.m_BandwidthQs;
-            m_Shelf = RHS.m_Shelf;
+            m_Levels = (byte[])RHS.m_Levels.Clone();
+            m_Frequencies = (byte[])RHS.m_Frequencies.Clone();
+            m_BandwidthQs = (byte[])RHS.m_BandwidthQs.Clone();
+            m_Shelf = (PEQFilterShelfType[])RHS.m_Shelf.Clone();
+            m_FreqsDiff = new Int16[m_MaxPEQs];
+            m_LevelsDiff = new Int16[m_MaxPEQs];
+            m_BandwidthQsDiff = new Int16[m_MaxPEQs];
             for (int i = 0; i < m_MaxPEQs; i++)
             {
                 m_FreqsDiff[i] = 0;
@@ -815,9 +821,11 @@ namespace RallaRen.Unit
         public IKT_PEQFilters Clone(short Index)
         {
             CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1));
-            CKT_PEQFilters retObject = new CKT_PEQFilters(m_ChanType, m_ChannelNumber, m_MsgObj);
+            // Made without the messaging object, so ResetAll sends no defaults for this channel.
+            CKT_PEQFilters retObject = new CKT_PEQFilters(m_ChanType, m_ChannelNumber, null);
             if (null != retObject)
             {
+                retObject.m_MsgObj = m_MsgObj;
                 retObject.m_Frequencies[Index] = m_Frequencies[Index];
                 retObject.m_Levels[Index] = m_Levels[Index];
                 retObject.m_BandwidthQs[Index] = m_BandwidthQs[Index];
@@ -832,9 +840,10 @@ namespace RallaRen.Unit
         /// <returns>Duplicate PEQ object.</returns>
         public IKT_PEQFilters CloneAll()
         {
-            CKT_PEQFilters retObject = new CKT_PEQFilters(m_ChanType, m_ChannelNumber, m_MsgObj);
+            CKT_PEQFilters retObject = new CKT_PEQFilters(m_ChanType, m_ChannelNumber, null);
             if (null != retObject)
             {
+                retObject.m_MsgObj = m_MsgObj;
                 for (int i = 0; i < m_MaxPEQs; i++)
                 {
                     retObject.m_Frequencies[i] = m_Frequencies[i];

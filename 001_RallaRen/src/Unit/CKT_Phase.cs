@@ -151,6 +151,7 @@ namespace RallaRen.Unit
             {
                 m_Angle = (byte)sendvalue;
                 SendMessage();
+                Changed();
             }
         }
         public enPhaseReference Reference
