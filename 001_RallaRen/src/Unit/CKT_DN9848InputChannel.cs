@@ -444,15 +444,14 @@ namespace RallaRen.Unit
 			bool bRet = true;
 
 			// Save Channel Name.
-			// Uses PadRight to ensure that the channel name is consistently 7 characters...
-			string th = m_ChannelName.PadRight(tr_CHANNELNAME, ' ');
+			// Uses PadRight and Substring to ensure that the channel name is consistently 7 characters...
+			string th = m_ChannelName.PadRight(tr_CHANNELNAME, ' ').Substring(0, tr_CHANNELNAME);
 			int iChannelLen = th.Length;
 			for(int i = 0; i < iChannelLen; i++)
 			{
 				DataStream[Index++] = (byte)(th[i]);
 			}
-			// For a 7-character padded name this advances one byte, over the spare byte that
-			// follows the name.
+			// This advances one byte, over the spare byte that follows the name.
 			Index += (tr_CHANNELNAME + 1 - iChannelLen);
 
 			// Save the PEQ Filters.
@@ -715,9 +714,9 @@ namespace RallaRen.Unit
 			int AlteredVal = 0;
 			// With 47990 clicks and a step of +20, AlteredVal is -10 and the overshoot kept is 10.
 			if((Difference + m_DelayClicks > 48000) && (m_DelayClicks < 48000))
-				AlteredVal =  (short)(m_DelayClicks - 48000);
+				AlteredVal =  m_DelayClicks - 48000;
 			else if((Difference + m_DelayClicks < 0) && (m_DelayClicks > 0))
-				AlteredVal = (short)m_DelayClicks;
+				AlteredVal = m_DelayClicks;
 
 			if(CKT_Ranges.InRange(ref val, 0, 48000))
 			{

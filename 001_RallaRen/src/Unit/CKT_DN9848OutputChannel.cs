@@ -530,7 +530,7 @@ namespace RallaRen.Unit {
                 // Reserved byte, always 0.
                 DataStream[Index++] = ((byte)0);
                 // Name
-                string Temp = m_ChannelName.PadRight(8, ' ');
+                string Temp = m_ChannelName.PadRight(8, ' ').Substring(0, 8);
                 int iTempLen = Temp.Length;
                 for (int a = 0; a < iTempLen; a++)
                 {
@@ -861,16 +861,16 @@ namespace RallaRen.Unit {
             // back means a group move in the other direction first uses up that overshoot before
             // the clicks change, so grouped channels keep their relative offsets.
             iNewClicks = Difference + m_DelayClicks + m_DelayDiff;
-            short DiffDiff = 0;
+            int DiffDiff = 0;
             // DiffDiff removes the part of this step that still moved the clicks up to the limit,
             // so only the true overshoot is added to m_DelayDiff.
             if ((Difference + m_DelayClicks) > 57600 && m_DelayClicks < 57600)
             {
-                DiffDiff = (short)(m_DelayClicks - 57600);
+                DiffDiff = m_DelayClicks - 57600;
             }
             else if ((Difference + m_DelayClicks) < 0 && m_DelayClicks > 0)
             {
-                DiffDiff = (short)(m_DelayClicks - 0);
+                DiffDiff = m_DelayClicks - 0;
             }
 
             // The overshoot is cleared only when the new total is within range. Otherwise it grows

@@ -470,16 +470,19 @@ namespace RallaRen.Unit
 
             if (m_LockFlagsReceived != null)
             {
+                m_LockFlagsReceived.Close();
                 m_LockFlagsReceived = null;
             }
 
             if (m_MemoryReceived != null)
             {
+                m_MemoryReceived.Close();
                 m_MemoryReceived = null;
             }
 
             if (m_MemorySentAckReceived != null)
             {
+                m_MemorySentAckReceived.Close();
                 m_MemorySentAckReceived = null;
             }
 
@@ -2164,6 +2167,7 @@ namespace RallaRen.Unit
             {
                 foreach (IKT_Memory memory in m_Memories)
                 {
+                    memory.OnMemoryDataChanged -= new MemoryDataChanged(Mem_OnMemoryDataChanged);
                     memory.OnMemoryDataChanged += new MemoryDataChanged(Mem_OnMemoryDataChanged);
                 }
             }

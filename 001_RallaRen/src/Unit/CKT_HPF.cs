@@ -452,7 +452,7 @@ namespace RallaRen.Unit
 		/// <returns></returns>
 		public bool Copy(IKT_HPF Source)
 		{
-			bool bRetVal = true;
+			bool bRetVal = false;
 			if (Source != null)
 			{
 				bRetVal = true;

@@ -369,12 +369,12 @@ namespace RallaRen.Unit
         /// <returns></returns>
         public bool Copy(IKT_LPF Source)
         {
-            bool  RetVal = true;
+            bool  RetVal = false;
             if (Source != null)
             {
                 RetVal = true;
                 // Source must be a CKT_LPF, or this cast throws InvalidCastException. A null
-                // Source returns true with nothing changed. The copy is sent to the device, but no
+                // Source returns false with nothing changed. The copy is sent to the device, but no
                 // UI, graph or group events are raised.
                 CKT_LPF TempSource = (CKT_LPF)Source;
 
