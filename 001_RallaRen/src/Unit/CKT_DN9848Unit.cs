@@ -51,9 +51,9 @@ namespace RallaRen.Unit
 		private System.Threading.AutoResetEvent m_MemorySentAckReceived;
 		private System.Threading.AutoResetEvent m_MemoryReceived;
 		
-		private IKT_DN9848InputChannel[] m_arrInputs = new IKT_DN9848InputChannel[4]; // quad array of Input channels
-        private IKT_DN9848OutputChannel[] m_arrOutputs = new IKT_DN9848OutputChannel[8]; // octal array of Output channels
-        private IKT_Memory[] m_Memories = new IKT_Memory[37];	// there are 5 user memories and 32 system memories
+		private IKT_DN9848InputChannel[] m_arrInputs = new IKT_DN9848InputChannel[CKT_DN9848Constants.DN9848MAXINPUTS]; // quad array of Input channels
+        private IKT_DN9848OutputChannel[] m_arrOutputs = new IKT_DN9848OutputChannel[CKT_DN9848Constants.DN9848MAXOUTPUTS]; // octal array of Output channels
+        private IKT_Memory[] m_Memories = new IKT_Memory[CKT_DN9848Constants.DN9848MAXMEMORIRESINUNIT];	// there are 5 user memories and 32 system memories
 		private IKT_DevicePortConfiguration2 m_PortConfig = new CKT_DevicePortConfiguration2(); // the complete "bag" to hold Comms info about this unit
         private System.Timers.Timer m_MeterTimer = new System.Timers.Timer();     // meter data timer
 
@@ -148,7 +148,7 @@ namespace RallaRen.Unit
                 {
                     m_MeterTimer.Stop();
                     // Super Lame waiting for timer shutdown
-                    System.Threading.Thread.Sleep((int)100);
+                    System.Threading.Thread.Sleep(100);
                 }
             }
         }
@@ -666,10 +666,10 @@ namespace RallaRen.Unit
                 bool OutputClip = false;
 
 
-                if (0xB0 <= (Byte)Message[0] ||
-                    0xB0 <= (Byte)Message[2] ||
-                    0xB0 <= (Byte)Message[4] ||
-                    0xB0 <= (Byte)Message[6])
+                if (0xB0 <= Message[0] ||
+                    0xB0 <= Message[2] ||
+                    0xB0 <= Message[4] ||
+                    0xB0 <= Message[6])
                 {
                     UnitClip = true;
                 }
@@ -677,7 +677,7 @@ namespace RallaRen.Unit
                 {
                     for (int chan = 0; chan < 8; chan++)
                     {
-                        if (0xB0 <= (Byte)Message[9 + chan * 3])
+                        if (0xB0 <= Message[9 + chan * 3])
                         {
                             UnitClip = true;
                             break;
@@ -686,7 +686,7 @@ namespace RallaRen.Unit
                 }
                 for (int chan = 0; chan < 8; chan++)
                 {
-                    if (0x01 < (Byte)Message[11 + chan * 3])
+                    if (0x01 < Message[11 + chan * 3])
                     {
                         OutputClip = true;
                         break;
@@ -749,11 +749,11 @@ namespace RallaRen.Unit
         }
 
 
-        void m_MsgObj_OnBatteryLevelChanged(byte BateryLevel)
+        void m_MsgObj_OnBatteryLevelChanged(byte BatteryLevel)
         {
             if (OnBatteryLevelChanged != null)
             {
-                OnBatteryLevelChanged(Convert.ToBoolean(BateryLevel));
+                OnBatteryLevelChanged(Convert.ToBoolean(BatteryLevel));
                 m_bIsDirty = true;
             }
         }
@@ -858,7 +858,7 @@ namespace RallaRen.Unit
                             Data[0] = (byte)Index;
                             break;
                         case DN9848Message.SetASystemMemory:
-                            Data = new byte[898];
+                            Data = new byte[CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE];
  
 							if (Data != null)
 							{
@@ -868,7 +868,7 @@ namespace RallaRen.Unit
 							}
 							break;
                         case DN9848Message.SetAUserMemory:
-                            Data = new byte[898];
+                            Data = new byte[CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE];
 
 							if (Data != null)
 							{
@@ -942,9 +942,9 @@ namespace RallaRen.Unit
 
 						case DN9848Message.SetWorkingMemoryName:
 							int index = 0;
-                            Data = new byte[25];
+                            Data = new byte[CKT_DN9848Constants.DN9849_MEMMAP_MEMORYNAMESIZE];
                             int nameLength = m_WorkingMemoryName.Length;
-                            for (int cnt = 0; cnt < 24; cnt++)
+                            for (int cnt = 0; cnt < CKT_DN9848Constants.DN9849_MEMORYNAMELENGTH; cnt++)
                             {
                                 if (cnt < nameLength)
                                 {
@@ -959,31 +959,30 @@ namespace RallaRen.Unit
 							break;
 
                         case DN9848Message.SetUnitName:
-                            int index2 = 0;
+                            int unitNameIndex = 0;
                             Data = new byte[25];
-                            int nameLength2 = m_UnitName.Length;
+                            int unitNameLength = m_UnitName.Length;
                             for (int cnt = 0; cnt < 24; cnt++)
                             {
-                                if (cnt < nameLength2)
+                                if (cnt < unitNameLength)
                                 {
-                                    Data[index2++] = (byte)m_UnitName[cnt];
+                                    Data[unitNameIndex++] = (byte)m_UnitName[cnt];
                                 }
                                 else
                                 {
-                                    Data[index2++] = (byte)' ';
+                                    Data[unitNameIndex++] = (byte)' ';
                                 }
                             }
-                            index2++;    // this is for the NULL.
+                            unitNameIndex++;    // this is for the NULL.
 							break;
 						case DN9848Message.ResetWorkingMemory:
-							int index3 = 0;
 							Data = new byte[1];
-							Data[index3++] = 0x01; // for the "yes" on the reset mem
+							Data[0] = 0x01; // for the "yes" on the reset mem
 							break;
                         
                         case DN9848Message.SetWorkingMemory:
 
-                            Data = new byte[898];
+                            Data = new byte[CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE];
                         
 							if (Data != null)
 							{
@@ -1109,7 +1108,7 @@ namespace RallaRen.Unit
 		private void m_MsgObj_OnWorkingMemoryReceived(byte[] Message)
 		{
 			int index = 0;
-			byte[] buffer = new byte[898];
+			byte[] buffer = new byte[CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE];
 			Message.CopyTo(buffer,1);
 			
 			LoadData(ref index, buffer);
@@ -1152,7 +1151,7 @@ namespace RallaRen.Unit
 				}
 				
                 StringBuilder name = new StringBuilder();
-				for (int Count = 0; Count < 24; Count++)
+				for (int Count = 0; Count < CKT_DN9848Constants.DN9849_MEMORYNAMELENGTH; Count++)
 				{
 					byte NextChar = Data[LoadIndex++];
 
@@ -1201,7 +1200,7 @@ namespace RallaRen.Unit
             {
                 Data[Index++] = (byte)name[counter];
             }
-            Index += (25 - length);
+            Index += (CKT_DN9848Constants.DN9849_MEMMAP_MEMORYNAMESIZE - length);
 			
 			m_bIsDirty = false;
             m_bWorkingMemoryLowercase = false;
@@ -1422,7 +1421,7 @@ namespace RallaRen.Unit
 		{
 	        get
 	        {
-	            byte[] buffer= new byte[898];
+	            byte[] buffer= new byte[CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE];
 	            int index =0;
 	
 	            this.SaveMemory(ref index, buffer);
@@ -1610,7 +1609,7 @@ namespace RallaRen.Unit
             {
                 UnSubscribeToMemoryEvents();
                 String tranfer = null;
-                byte[] Data = new byte[898];
+                byte[] Data = new byte[CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE];
                 int index = 0;
                 if (xmlFileReader.LocalName == "DN9848Memories")
                 {
@@ -1621,7 +1620,7 @@ namespace RallaRen.Unit
                         tranfer = xmlFileReader.Value;
                         Data = Convert.FromBase64String(tranfer);
 
-                        ((IKT_Memory)this).LoadMemory(ref index, Data);
+                        this.LoadMemory(ref index, Data);
                         //memory now contains current working memory..
 
                         for (int memCount = 0; memCount < 37; ++memCount)
@@ -1657,16 +1656,16 @@ namespace RallaRen.Unit
             {
                 xmlFileWriter.WriteStartElement("DN9848Memories");
 
-                byte[] Data = new byte[898];
+                byte[] Data = new byte[CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE];
                 int index =0;
 
-                ((IKT_Memory)this).SaveMemory(ref index, Data);
+                this.SaveMemory(ref index, Data);
                 xmlFileWriter.WriteAttributeString("W", Convert.ToBase64String(Data));
                 for (int memCount = 0; memCount < 37; ++memCount)
                 {
                     index = 0;
                     m_Memories[memCount].SaveMemory(ref index, Data);
-                    xmlFileWriter.WriteAttributeString("M" + (memCount).ToString(), Convert.ToBase64String(Data));
+                    xmlFileWriter.WriteAttributeString("M" + memCount.ToString(), Convert.ToBase64String(Data));
                 }
                 xmlFileWriter.WriteEndElement();
             }
@@ -1742,7 +1741,7 @@ namespace RallaRen.Unit
             try
             {
                 xmlFileWriter.WriteStartElement("DN9848Unit");
-                xmlFileWriter.WriteAttributeString("Ver", (FILE_VERSION).ToString());
+                xmlFileWriter.WriteAttributeString("Ver", FILE_VERSION.ToString());
                 xmlFileWriter.WriteAttributeString("ID", m_UnitNumber.ToString());
                 xmlFileWriter.WriteAttributeString("Name", m_UnitName);
                 xmlFileWriter.WriteAttributeString("Temp", m_UnitTemperature.ToString());
@@ -2140,7 +2139,7 @@ namespace RallaRen.Unit
         {
             int index = 0;
             StringBuilder name = new StringBuilder();
-            for (int counter = 0; counter < 24; counter++)
+            for (int counter = 0; counter < CKT_DN9848Constants.DN9849_MEMORYNAMELENGTH; counter++)
             {
                 byte value = Message[index++];
                 if (value != 0x00)
