@@ -50,7 +50,7 @@ namespace RallaRen.Unit
         {
             // The image is 898 bytes. Byte 0 holds the memory number and bytes 873..896 hold the
             // 24-character name.
-            m_MemoryStream = new byte[898];
+            m_MemoryStream = new byte[CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE];
             m_MemoryType = MemType;
             m_sMemoryNumber = Number;
             // The byte cast keeps the low 8 bits, so the default constructor's -1 is stored as
@@ -61,7 +61,7 @@ namespace RallaRen.Unit
 
         public CKT_Memory()
         {
-            m_MemoryStream = new byte[898];
+            m_MemoryStream = new byte[CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE];
             m_MemoryType = enMemoryType.Unknown;
             m_sMemoryNumber = -1;
             ResetMemory();
@@ -118,8 +118,8 @@ namespace RallaRen.Unit
             int LocalIndex = Index;
 
             //store this memory's 898 bytes of the sequence to use at save time.
-            m_MemoryStream = new byte[898];
-            Array.Copy(DataStream, Index, m_MemoryStream, 0, 898);
+            m_MemoryStream = new byte[CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE];
+            Array.Copy(DataStream, Index, m_MemoryStream, 0, CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE);
 
             //increment the index beyond the mixer part.
             //it will be covered when the UnitMixer creates a new
@@ -131,7 +131,7 @@ namespace RallaRen.Unit
             // The name occupies 24 bytes starting 873 past Index. Zero bytes are dropped, each
             // other byte becomes one char, and trailing spaces are trimmed, so "LIVE" plus 20
             // spaces gives "LIVE".
-            for (int indx = 0; indx < 24; indx++)
+            for (int indx = 0; indx < CKT_DN9848Constants.DN9849_MEMORYNAMELENGTH; indx++)
             {
                 byte temp = DataStream[Index++];
                 if (temp != 0)
@@ -143,7 +143,7 @@ namespace RallaRen.Unit
 
             // The image kept is the 898 bytes from where Index started, and Index advances by
             // exactly 898.
-            Index = LocalIndex + 898;
+            Index = LocalIndex + CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE;
 
             if (OnMemoryDataChanged != null)
             {
@@ -169,7 +169,7 @@ namespace RallaRen.Unit
                 
                 //update the Stream with the new name
                 
-                for (int indx = 0; indx < 24; indx++)
+                for (int indx = 0; indx < CKT_DN9848Constants.DN9849_MEMORYNAMELENGTH; indx++)
                 {
                     // Names are padded with spaces to 24 and cut at 24. For example, "Stage" is
                     // written as 5 bytes followed by 19 spaces, which LoadMemory trims away again.
@@ -185,7 +185,7 @@ namespace RallaRen.Unit
                 //copy the memory map to the stream
                m_MemoryStream.CopyTo(DataStream, Index);
 
-                Index += 898;
+                Index += CKT_DN9848Constants.DN9848_MEMORYMAP_SIZE;
             }
             catch (Exception )
             {

@@ -55,12 +55,12 @@ namespace RallaRen.Unit
             if (ChannelType.Input == m_ChanType)
 			{
                 m_FuncCode = DN9848Message.SetIndividualInputPEQ;
-                m_MaxPEQs = 12;
+                m_MaxPEQs = CKT_DN9848Constants.DN9848MAXINPUT_PEQ;
 			}
 			else
 			{
                 m_FuncCode = DN9848Message.SetIndividualOutputPEQ;
-				m_MaxPEQs = 6;
+				m_MaxPEQs = CKT_DN9848Constants.DN9848MAXOUTPUT_PEQ;
 			}
 			m_Levels		= new byte[m_MaxPEQs];
 			m_Frequencies	= new byte[m_MaxPEQs];
@@ -311,7 +311,7 @@ namespace RallaRen.Unit
             {
                 if (PEQDISPLAY_ID.BANDWIDTH == m_BandwidthUnits)
                 {
-                    if (CKT_Ranges.InRange(ref Val, 0.08f, 3f))
+                    if (CKT_Ranges.InRange(ref Val, CKT_DN9848_SIConstants.PEQ_Bandwidth_Min, CKT_DN9848_SIConstants.PEQ_Bandwidth_Max))
                     {
                         newValue = CKT_DN9848Convert.BandwidthToByte(Val);
                         if (m_BandwidthQs[Index] != newValue)
@@ -325,7 +325,7 @@ namespace RallaRen.Unit
                 }
                 else
                 {
-                    if (CKT_Ranges.InRange(ref Val, 0.4f, 18.03f))
+                    if (CKT_Ranges.InRange(ref Val, CKT_DN9848_SIConstants.PEQ_Q_Min, CKT_DN9848_SIConstants.PEQ_Q_Max))
                     {
                         newValue = CKT_DN9848Convert.QToByte(Val);
                         if (m_BandwidthQs[Index] != newValue)
@@ -439,7 +439,7 @@ namespace RallaRen.Unit
         {
             bool bRetVal = false;
             if (CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1)) &&
-                CKT_Ranges.InRange(ref Val, 20f, 20000f)) 
+                CKT_Ranges.InRange(ref Val, CKT_DN9848_SIConstants.PEQFreqMin, CKT_DN9848_SIConstants.PEQFreqMax)) 
             {
                 byte newVal = CKT_DN9848Convert.FrequencyToByte(Val);
                 if (m_Frequencies[Index] != newVal)
@@ -560,12 +560,12 @@ namespace RallaRen.Unit
             bool retVal = false;
             if (CKT_Ranges.InRange(ref Index, (short)0, (short)(m_MaxPEQs - 1)))
             {
-                float ifMinLevel = -18f;
-                float ifMaxLevel = 6f;
+                float ifMinLevel = CKT_DN9848_SIConstants.PEQInputLevelMin;
+                float ifMaxLevel = CKT_DN9848_SIConstants.PEQInputLevelMax;
                 if (ChannelType.Output == m_ChanType)
                 {
-                    ifMinLevel = -12f;
-                    ifMaxLevel = 12f;
+                    ifMinLevel = CKT_DN9848_SIConstants.PEQOutputLevelMin;
+                    ifMaxLevel = CKT_DN9848_SIConstants.PEQOutputLevelMax;
                 }
                 if (CKT_Ranges.InRange(ref Val,
                                          ifMinLevel,
