@@ -471,7 +471,7 @@ namespace RallaRen.Unit
                         short Item_Length = 0;
 
                         // work out the length of the message we're expecting to recieve...
-                        Item_Length = GetMessaegRecievedLength(FuncCode);
+                        Item_Length = GetMessageReceivedLength(FuncCode);
                         
                         // work out what the timeout should be
                         SetMessageTimeOut(FuncCode, out TimeOut);
@@ -519,7 +519,7 @@ namespace RallaRen.Unit
                         short Item_Length = 0;
 
                         // work out the length of the message we're expecting to recieve...
-                        Item_Length = GetMessaegRecievedLength(FuncCode);
+                        Item_Length = GetMessageReceivedLength(FuncCode);
                         
                         // work out what the timeout should be
                         SetMessageTimeOut(FuncCode, out TimeOut);
@@ -552,7 +552,7 @@ namespace RallaRen.Unit
         /// for the working memory and 910 for a single user or system memory. Unknown codes are
         /// logged as a system error and return 0.
         /// </summary>
-        private short GetMessaegRecievedLength(DN9848Message FuncCode)
+        private short GetMessageReceivedLength(DN9848Message FuncCode)
         {
             short Item_Length = 0;
 
