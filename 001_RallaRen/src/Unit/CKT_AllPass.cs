@@ -50,7 +50,7 @@ namespace RallaRen.Unit {
                 return (CKT_DN9848Convert.ByteToFrequency(m_Frequency));
             }
             set {
-                KTMidas.CKT_Ranges.InRange(ref value, 20.0F, 20000.0F);
+                KTMidas.CKT_Ranges.InRange(ref value, CKT_DN9848_SIConstants.AllPassFreqMin, CKT_DN9848_SIConstants.AllPassFreqMax);
 
                 byte Frequency_Clicks = CKT_DN9848Convert.FrequencyToByte(value);
                 if (m_Frequency != Frequency_Clicks) {
@@ -74,7 +74,7 @@ namespace RallaRen.Unit {
                 return (m_Frequency);
             }
             set {
-                KTMidas.CKT_Ranges.InRange(ref value, 0, 210);
+                KTMidas.CKT_Ranges.InRange(ref value, CKT_DN9848Constants.ALL_PASS_FREQUENCY_MIN, CKT_DN9848Constants.ALL_PASS_FREQUENCY_MAX);
 
                 if (m_Frequency != value) {
                     m_Frequency = value;
@@ -96,7 +96,7 @@ namespace RallaRen.Unit {
                 return (CKT_DN9848Convert.ByteToAllPassQ(m_Q));
             }
             set {
-                KTMidas.CKT_Ranges.InRange(ref value, 0.4F, 6.0F);
+                KTMidas.CKT_Ranges.InRange(ref value, CKT_DN9848_SIConstants.AllPassQMin, CKT_DN9848_SIConstants.AllPassQMax);
 
                 byte Q_Clicks = CKT_DN9848Convert.AllPassQToByte(value);
                 if (m_Q != Q_Clicks) {
@@ -125,7 +125,7 @@ namespace RallaRen.Unit {
                 return (m_Q);
             }
             set {
-                if (KTMidas.CKT_Ranges.InRange(ref value, 0, 31)) {
+                if (KTMidas.CKT_Ranges.InRange(ref value, CKT_DN9848Constants.ALL_PASS_Q_MIN, CKT_DN9848Constants.ALL_PASS_Q_MAX)) {
                     if (m_Q != value) {
                         m_Q = value;
 

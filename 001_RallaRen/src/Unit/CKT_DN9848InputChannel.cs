@@ -15,7 +15,7 @@ namespace RallaRen.Unit
 	internal class CKT_DN9848InputChannel : IKT_DN9848InputChannel, IDisposable, RallaRen.Group.IKT_GroupItem
 	{
 		// Message and data stream lengths.
-		private const int tr_CHANNELNAME = 7;			// Channel name length in the data stream.
+		private const int tr_CHANNELNAME = CKT_DN9848Constants.DN9849_INPUTNAMELENGTH;			// Channel name length in the data stream.
 		private const int tr_FULLCHANNELNAME = 9;		// Channel number plus the channel name in the message.
 		private const int tr_DELAYLENGTH = 3;
 		private const int tr_GAINLENGTH = 3;
@@ -23,7 +23,7 @@ namespace RallaRen.Unit
 		private const int IN_INPUTDELAYLSB = 1;
 		private const int IN_GAINMSB = 0;
 		private const int IN_GAINLSB = 1;
-		private const float tr_DELAY_MIN = 0.028f;
+		private const float tr_DELAY_MIN = CKT_DN9848_SIConstants.InptDelayMin;
 		private const float tr_DELAY_MAX = CKT_DN9848_SIConstants.InptDelayMax;
 
 		// Callbacks for the group.
@@ -227,7 +227,7 @@ namespace RallaRen.Unit
 			set
 			{
 				// Values outside 0..521 are ignored without any error.
-				if(0 <= value && 521 >= value)
+				if(0 <= value && CKT_DN9848Constants.INPUT_GAIN_MAX >= value)
 				{
 					m_GainClicks = (short)(value);
 					m_GainDiff = 0;
@@ -254,7 +254,7 @@ namespace RallaRen.Unit
 			{
 				// The delay is applied only when CKT_Ranges.InRange reports the value within
 				// 0..48000 clicks.
-				if(CKT_Ranges.InRange(ref value, 0, 48000))
+				if(CKT_Ranges.InRange(ref value, CKT_DN9848Constants.INPUT_DELAY_MIN, CKT_DN9848Constants.INPUT_DELAY_MAX))
 				{
 					m_DelayClicks = (ushort)(value);
 					m_DelayDiff = 0;
@@ -282,11 +282,11 @@ namespace RallaRen.Unit
 				}
 				else if(m_DisplayOption == DELAYDISPLAY_ID.METRIC)
 				{
-					val = CKT_DN9848Convert.InputMetricDelayToInt(value, (int)m_Temperature);
+					val = CKT_DN9848Convert.InputMetricDelayToInt(value, m_Temperature);
 				}	
 				else
 				{
-					val = CKT_DN9848Convert.InputImperialDelayToInt(value, (int)m_Temperature);
+					val = CKT_DN9848Convert.InputImperialDelayToInt(value, m_Temperature);
 				}
 				// The message goes out only when the converted click count differs from the
 				// current one.
@@ -306,9 +306,9 @@ namespace RallaRen.Unit
 				}
 				else if(DELAYDISPLAY_ID.METRIC == m_DisplayOption)
 				{
-					return(CKT_DN9848Convert.IntToInputDelayMetric(m_DelayClicks, (int)m_Temperature));
+					return(CKT_DN9848Convert.IntToInputDelayMetric(m_DelayClicks, m_Temperature));
 				}
-				return(CKT_DN9848Convert.IntToInputDelayImperial(m_DelayClicks, (int)m_Temperature));
+				return(CKT_DN9848Convert.IntToInputDelayImperial(m_DelayClicks, m_Temperature));
 			}
 		}
 		/// <summary>
@@ -368,7 +368,7 @@ namespace RallaRen.Unit
 			bool bRet = true;
 
 			// Fetch the channel name from the data stream.
-			StringBuilder th = new StringBuilder();
+			StringBuilder NameBuilder = new StringBuilder();
 			// The name field is always 7 bytes. Zero bytes are dropped and trailing spaces
 			// trimmed, so a name padded by SaveData loads back unpadded.
 			for(int i = 0; i < tr_CHANNELNAME; i++)
@@ -376,10 +376,10 @@ namespace RallaRen.Unit
 				byte bt = DataStream[Index++];
 				if(bt != 0)
 				{
-					th.Append((char)(bt));
+					NameBuilder.Append((char)(bt));
 				}
 			}
-			m_ChannelName = th.ToString().TrimEnd(new char[]{' '});
+			m_ChannelName = NameBuilder.ToString().TrimEnd(new char[]{' '});
 
 			// Skip the spare space.
 			Index += 1;
@@ -445,11 +445,11 @@ namespace RallaRen.Unit
 
 			// Save Channel Name.
 			// Uses PadRight and Substring to ensure that the channel name is consistently 7 characters...
-			string th = m_ChannelName.PadRight(tr_CHANNELNAME, ' ').Substring(0, tr_CHANNELNAME);
-			int iChannelLen = th.Length;
+			string PaddedName = m_ChannelName.PadRight(tr_CHANNELNAME, ' ').Substring(0, tr_CHANNELNAME);
+			int iChannelLen = PaddedName.Length;
 			for(int i = 0; i < iChannelLen; i++)
 			{
-				DataStream[Index++] = (byte)(th[i]);
+				DataStream[Index++] = (byte)(PaddedName[i]);
 			}
 			// This advances one byte, over the spare byte that follows the name.
 			Index += (tr_CHANNELNAME + 1 - iChannelLen);
@@ -515,8 +515,8 @@ namespace RallaRen.Unit
 						{
 							// Gain Clicks.
 							ba = new byte[tr_GAINLENGTH ];
-							ba[IN_GAINMSB + 1] = CKT_Byte.HIBYTE((m_GainClicks));
-							ba[IN_GAINLSB + 1] = CKT_Byte.LOBYTE((m_GainClicks));
+							ba[IN_GAINMSB + 1] = CKT_Byte.HIBYTE(m_GainClicks);
+							ba[IN_GAINLSB + 1] = CKT_Byte.LOBYTE(m_GainClicks);
 							break;
 						}
 						case DN9848Message.SetInputName:
@@ -713,12 +713,12 @@ namespace RallaRen.Unit
 			// Calculate the value that will be set if the increment is a successful change.
 			int AlteredVal = 0;
 			// With 47990 clicks and a step of +20, AlteredVal is -10 and the overshoot kept is 10.
-			if((Difference + m_DelayClicks > 48000) && (m_DelayClicks < 48000))
-				AlteredVal =  m_DelayClicks - 48000;
+			if((Difference + m_DelayClicks > CKT_DN9848Constants.INPUT_DELAY_MAX) && (m_DelayClicks < CKT_DN9848Constants.INPUT_DELAY_MAX))
+				AlteredVal =  m_DelayClicks - CKT_DN9848Constants.INPUT_DELAY_MAX;
 			else if((Difference + m_DelayClicks < 0) && (m_DelayClicks > 0))
 				AlteredVal = m_DelayClicks;
 
-			if(CKT_Ranges.InRange(ref val, 0, 48000))
+			if(CKT_Ranges.InRange(ref val, CKT_DN9848Constants.INPUT_DELAY_MIN, CKT_DN9848Constants.INPUT_DELAY_MAX))
 			{
 				m_DelayDiff = 0;
 			}
@@ -753,13 +753,13 @@ namespace RallaRen.Unit
 			short AlteredVal = 0;
 			// AlteredVal is minus the room left before the limit. With 515 clicks and a step of
 			// +10, it is 515 - 521 = -6. The overshoot kept is then 10 - 6 = 4 clicks.
-			if((Difference + m_GainClicks > 521) && (m_GainClicks < 521))
-				AlteredVal = (short)(m_GainClicks - 521);
+			if((Difference + m_GainClicks > CKT_DN9848Constants.INPUT_GAIN_MAX) && (m_GainClicks < CKT_DN9848Constants.INPUT_GAIN_MAX))
+				AlteredVal = (short)(m_GainClicks - CKT_DN9848Constants.INPUT_GAIN_MAX);
 			else if((Difference + m_GainClicks < 0) && (m_GainClicks > 0))
 				AlteredVal = m_GainClicks;
 
 			// Any previous overshoot is cleared only once the sum lands back inside 0..521.
-			if(CKT_Ranges.InRange(ref val, (short)(0), (short)(521)))
+			if(CKT_Ranges.InRange(ref val, CKT_DN9848Constants.INPUT_GAIN_MIN, CKT_DN9848Constants.INPUT_GAIN_MAX))
 			{
 				m_GainDiff = 0;
 			}

@@ -32,7 +32,7 @@ namespace RallaRen.Unit {
         private CKT_Compressor m_Compressor;
         private CKT_Limiter m_Limiter;
         private CKT_Phase m_Phase;
-        private short[] m_Routing = new short[4];
+        private short[] m_Routing = new short[CKT_DN9848Constants.DN9848MAXINPUTS];
         private bool m_Mute = true;
         private int m_Temperature = 20;
         private byte m_ChannelID;
@@ -200,7 +200,7 @@ namespace RallaRen.Unit {
             set 
             {
                 // Values outside 0 to 521 are ignored silently rather than clamped.
-                if (0 <= value && 521 >= value)
+                if (0 <= value && CKT_DN9848Constants.OUTPUT_GAIN_MAX >= value)
                 {
                     m_LevelClicks = (short)value;
                     m_LevelDiff = 0;
@@ -225,17 +225,17 @@ namespace RallaRen.Unit {
             {
                 // The conversion depends on the current display unit and, for distances, on the
                 // temperature, so the same float gives different clicks in each mode.
-                int iNum = 0;
+                int iNewClicks = 0;
                 if (m_DisplayOption == DELAYDISPLAY_ID.TIME)
-                    iNum = CKT_DN9848Convert.OutputTimeDelayToInt(value);
+                    iNewClicks = CKT_DN9848Convert.OutputTimeDelayToInt(value);
                 else if (DELAYDISPLAY_ID.METRIC == m_DisplayOption)
-                    iNum = CKT_DN9848Convert.OutputMetricDelayToInt(value, m_Temperature);
+                    iNewClicks = CKT_DN9848Convert.OutputMetricDelayToInt(value, m_Temperature);
                 else
-                    iNum = CKT_DN9848Convert.OutputImperialDelayToInt(value, m_Temperature);
+                    iNewClicks = CKT_DN9848Convert.OutputImperialDelayToInt(value, m_Temperature);
 
-                if (iNum != m_DelayClicks)
+                if (iNewClicks != m_DelayClicks)
                 {
-                    m_DelayClicks = (ushort)iNum;
+                    m_DelayClicks = (ushort)iNewClicks;
                     m_DelayDiff = 0;
                     SendMessage(DN9848Message.SetOutputDelay, false);
                     Changed();
@@ -376,7 +376,7 @@ namespace RallaRen.Unit {
             // Index and Val are limited by reference before use, so a bad index cannot go past the
             // four routing slots.
             CKT_Ranges.InRange(ref Index, 0, 3);
-            CKT_Ranges.InRange(ref Val, (short)0, (short)401);
+            CKT_Ranges.InRange(ref Val, CKT_DN9848Constants.OUTPUT_ROUTING_MIN, CKT_DN9848Constants.OUTPUT_ROUTING_MAX);
 
             if (Val != m_Routing[Index])
             {
@@ -395,10 +395,10 @@ namespace RallaRen.Unit {
                             (float)CKT_DN9848Convert.ShortToLevel(m_Routing[1]),
                             (float)CKT_DN9848Convert.ShortToLevel(m_Routing[2]),
                             (float)CKT_DN9848Convert.ShortToLevel(m_Routing[3]),
-                            (short)m_Routing[0],
-                            (short)m_Routing[1],
-                            (short)m_Routing[2],
-                            (short)m_Routing[3]);
+                            m_Routing[0],
+                            m_Routing[1],
+                            m_Routing[2],
+                            m_Routing[3]);
             }
         }
 
@@ -412,7 +412,7 @@ namespace RallaRen.Unit {
         {
             CKT_Ranges.InRange(ref Index, 0, 3);
             // The mix level is limited to -40 to 0 before conversion to clicks.
-            CKT_Ranges.InRange(ref Val, -40f, 0f);
+            CKT_Ranges.InRange(ref Val, CKT_DN9848_SIConstants.RoutingMin, CKT_DN9848_SIConstants.RoutingMax);
 
             short Temp = CKT_DN9848Convert.LevelToShort(Val);
             if (Temp != m_Routing[Index])
@@ -468,7 +468,7 @@ namespace RallaRen.Unit {
 
             if (e)
             {
-                for (int x = 0; x < 4; x++)
+                for (int x = 0; x < CKT_DN9848Constants.DN9848MAXINPUTS; x++)
                 {
                     m_Routing[x] = (short)((DataStream[Index++] << 8) + DataStream[Index++]);
                 }
@@ -480,7 +480,7 @@ namespace RallaRen.Unit {
                 Index += 1;
                 // Name: zero bytes are dropped and the padding spaces trimmed.
                 StringBuilder Name = new StringBuilder();
-                for (int a = 0; a < 8; a++)
+                for (int a = 0; a < CKT_DN9848Constants.DN9849_OUTPUTNAMELENGTH; a++)
                 {
                     byte bt = DataStream[Index++];
                     if (bt != 0)
@@ -515,7 +515,7 @@ namespace RallaRen.Unit {
             if (e)
             {
                 int x;
-                for (x = 0; x < 4; x++)
+                for (x = 0; x < CKT_DN9848Constants.DN9848MAXINPUTS; x++)
                 {
                     // Each routing value is stored high byte first.
                     DataStream[Index++] = CKT_Byte.HIBYTE(m_Routing[x]);
@@ -530,7 +530,7 @@ namespace RallaRen.Unit {
                 // Reserved byte, always 0.
                 DataStream[Index++] = ((byte)0);
                 // Name
-                string Temp = m_ChannelName.PadRight(8, ' ').Substring(0, 8);
+                string Temp = m_ChannelName.PadRight(CKT_DN9848Constants.DN9849_OUTPUTNAMELENGTH, ' ').Substring(0, CKT_DN9848Constants.DN9849_OUTPUTNAMELENGTH);
                 int iTempLen = Temp.Length;
                 for (int a = 0; a < iTempLen; a++)
                 {
@@ -903,16 +903,16 @@ namespace RallaRen.Unit {
             short DiffDiff = 0;
             // Set only when this step crosses the upper limit from below. The gap to the limit (a
             // negative number) is then subtracted from the overshoot.
-            if ((Difference + m_LevelClicks) > 521 && m_LevelClicks < 521)
+            if ((Difference + m_LevelClicks) > CKT_DN9848Constants.OUTPUT_GAIN_MAX && m_LevelClicks < CKT_DN9848Constants.OUTPUT_GAIN_MAX)
             {
-                DiffDiff = (short)(m_LevelClicks - 521);
+                DiffDiff = (short)(m_LevelClicks - CKT_DN9848Constants.OUTPUT_GAIN_MAX);
             }
             else if ((Difference + m_LevelClicks) < 0 && m_LevelClicks > 0)
             {
                 DiffDiff = (short)(m_LevelClicks - 0);
             }
 
-            if (CKT_Ranges.InRange(ref iNewClicks, (short)0, (short)521))
+            if (CKT_Ranges.InRange(ref iNewClicks, CKT_DN9848Constants.OUTPUT_GAIN_MIN, CKT_DN9848Constants.OUTPUT_GAIN_MAX))
             {
                 m_LevelDiff = 0;
             }
@@ -1005,7 +1005,7 @@ namespace RallaRen.Unit {
             // PEQ changes are forwarded only while this channel is in a PEQ group.
             if (m_bInPEQGroup && m_PEQGroup != null)
             {
-                ((IKT_Group)m_PEQGroup).PEQNotify(MsgId, m_ChannelID, Index, DataValue);
+                m_PEQGroup.PEQNotify(MsgId, m_ChannelID, Index, DataValue);
             }
         }
 
@@ -1014,7 +1014,7 @@ namespace RallaRen.Unit {
             // Filter changes are forwarded only while this channel is in a filter group.
             if (m_bInFiltersGroup && m_FilterGroup != null)
             {
-                ((IKT_Group)m_FilterGroup).FilterNotify(MsgId, m_ChannelID, DataValue);
+                m_FilterGroup.FilterNotify(MsgId, m_ChannelID, DataValue);
             }
         }
     }

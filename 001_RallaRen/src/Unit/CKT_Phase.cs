@@ -102,7 +102,7 @@ namespace RallaRen.Unit
             }
             set
             {
-                CKT_Ranges.InRange(ref value, (byte)0, (byte)36);
+                CKT_Ranges.InRange(ref value, CKT_DN9848Constants.PHASE_ANGLE_MIN, CKT_DN9848Constants.PHASE_ANGLE_MAX);
                 if (value != m_Angle)
                 {
                      m_Angle = value;
@@ -128,16 +128,16 @@ namespace RallaRen.Unit
             // AngleDiffChange takes away the part of the step that the angle could still move
             // before hitting the limit. In the example it is 34 - 36 = -2, so only the 3 clicks
             // past 36 are stored.
-            if ((Difference + m_Angle > 36) && (m_Angle < 36))
+            if ((Difference + m_Angle > CKT_DN9848Constants.PHASE_ANGLE_MAX) && (m_Angle < CKT_DN9848Constants.PHASE_ANGLE_MAX))
             {
-                AngleDiffChange = (short)(m_Angle - 36);
+                AngleDiffChange = (short)(m_Angle - CKT_DN9848Constants.PHASE_ANGLE_MAX);
             }
             else if ((Difference + m_Angle < 0) && (m_Angle > 0))
             {
                 AngleDiffChange = (short)m_Angle;
             }
             // Inside the range the angle takes the summed value and nothing is held back.
-            if (CKT_Ranges.InRange(ref sendvalue, (short)0, (short)36))
+            if (CKT_Ranges.InRange(ref sendvalue, CKT_DN9848Constants.PHASE_ANGLE_MIN, CKT_DN9848Constants.PHASE_ANGLE_MAX))
             {
                 // Reset AngleDiff to 0.
                 m_AngleDiff = 0;
