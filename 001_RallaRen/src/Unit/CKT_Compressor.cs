@@ -333,7 +333,7 @@ namespace RallaRen.Unit
             {
                 // A value outside 10 to 2000 is only used when InRange returns true. Otherwise the
                 // setter changes nothing.
-                if (CKT_Ranges.InRange(ref value, (short)10, (short)2000))
+                if (CKT_Ranges.InRange(ref value, CKT_DN9848_SIConstants.ReleaseMin, CKT_DN9848_SIConstants.ReleaseMax))
                 {
                     // Several real values can map to the same byte, so the message is sent only
                     // when the byte differs.
@@ -365,7 +365,7 @@ namespace RallaRen.Unit
             {
                 // Out-of-range clicks are reported as an error, but the code then goes on to the
                 // comparison and assignment below.
-                if (!CKT_Ranges.InRange(ref value, (byte)0, (byte)199))
+                if (!CKT_Ranges.InRange(ref value, CKT_DN9848Constants.COMPRESSOR_RELEASE_MIN, CKT_DN9848Constants.COMPRESSOR_RELEASE_MAX))
                 {
                     CKT_ErrorObject.AddError(KT_ErrorSeverity.FatalErr, "Parameter out of range.", "Release_Clicks()");
                 }
@@ -391,7 +391,7 @@ namespace RallaRen.Unit
             set
             {
                 // Attack in real units is only accepted between 0.004 and 10000.
-                if (CKT_Ranges.InRange(ref value, (float)0.004, (float)10000))
+                if (CKT_Ranges.InRange(ref value, CKT_DN9848_SIConstants.AttackMin, CKT_DN9848_SIConstants.AttackMax))
                 {
                     byte Temp = CKT_DN9848Convert.AttackToByte(value);
 
@@ -417,7 +417,7 @@ namespace RallaRen.Unit
             }
             set
             {
-                if (!CKT_Ranges.InRange(ref value, (byte)0, (byte)147))
+                if (!CKT_Ranges.InRange(ref value, CKT_DN9848Constants.COMPRESSOR_ATTACK_MIN, CKT_DN9848Constants.COMPRESSOR_ATTACK_MAX))
                 {
                     CKT_ErrorObject.AddError(KT_ErrorSeverity.FatalErr, "Parameter out of range.", "Attack_Clicks()");
                 }
@@ -443,7 +443,7 @@ namespace RallaRen.Unit
             }
             set
             {
-                if (CKT_Ranges.InRange(ref value, (short)1, (short)5))
+                if (CKT_Ranges.InRange(ref value, CKT_DN9848_SIConstants.RatioMin, CKT_DN9848_SIConstants.RatioMax))
                 {
                     // The reverse of the getter: ratio 3 is stored as clicks 2.
                     byte dRatio = (byte)(value-(short)1);
@@ -469,7 +469,7 @@ namespace RallaRen.Unit
             }
             set
             {
-                if (!CKT_Ranges.InRange(ref value, (byte)0, (byte)4))
+                if (!CKT_Ranges.InRange(ref value, CKT_DN9848Constants.COMPRESSOR_RATIO_MIN, CKT_DN9848Constants.COMPRESSOR_RATIO_MAX))
                 {
                     CKT_ErrorObject.AddError(KT_ErrorSeverity.FatalErr, "Parameter out of range.", "Ratio_Clicks()");
                 }
@@ -495,7 +495,7 @@ namespace RallaRen.Unit
             set
             {
                 // Threshold in real units is only accepted between -10 and 21.
-                if (CKT_Ranges.InRange(ref value, (float)-10, (float)21))
+                if (CKT_Ranges.InRange(ref value, CKT_DN9848_SIConstants.ThresholdMin, CKT_DN9848_SIConstants.ThresholdMax))
                 {
                     short Temp = CKT_DN9848Convert.ThresholdToShort(value);
                     if (m_Threshold != Temp)
@@ -518,7 +518,7 @@ namespace RallaRen.Unit
             {
                 // Threshold clicks cover 0 to 310. Going out of range logs an error but does not
                 // stop the assignment.
-                if (!CKT_Ranges.InRange(ref value, (short)0, (short)310))
+                if (!CKT_Ranges.InRange(ref value, CKT_DN9848Constants.COMPRESSOR_THRESHOLD_MIN, CKT_DN9848Constants.COMPRESSOR_THRESHOLD_MAX))
                 {
                     CKT_ErrorObject.AddError(KT_ErrorSeverity.FatalErr, "Parameter out of range.", "Threshold_Clicks()");
                 }

@@ -102,7 +102,7 @@ namespace RallaRen.Unit
 			bool r = false;
 			// Out-of-range Hz is limited to 20 to 15000 before conversion, so the byte always
 			// comes from a valid frequency.
-			CKT_Ranges.InRange(ref Val, (float)20,(float)15000);
+			CKT_Ranges.InRange(ref Val, CKT_DN9848_SIConstants.HPFFreqMin,CKT_DN9848_SIConstants.HPFFreqMax);
 			byte b = CKT_DN9848Convert.FrequencyToByte(Val);
 			if(m_Frequency != b)
 			{
@@ -127,7 +127,7 @@ namespace RallaRen.Unit
 			set
 			{
 				// Click values are limited to 0 to 201, the steps this property accepts.
-				CKT_Ranges.InRange (ref value,(byte)0,(byte)201);
+				CKT_Ranges.InRange (ref value,CKT_DN9848Constants.HIGH_PASS_FILTER_FREQUENCY_MIN,CKT_DN9848Constants.HIGH_PASS_FILTER_FREQUENCY_MAX);
 				if (value != m_Frequency)
 				{
 					// The field is set before SendMessage because Save builds the outgoing message
@@ -217,7 +217,7 @@ namespace RallaRen.Unit
 				case enHPFType.Butterworth :
 				case enHPFType.LinkwitzReily:
 				case enHPFType.Bessel:
-					CKT_Ranges.InRange (ref  Val,(short)0,(short)48);
+					CKT_Ranges.InRange (ref  Val,CKT_DN9848_SIConstants.HPFSlopeMin,CKT_DN9848_SIConstants.HPFSlopeMax);
 					break;
 				default :
 					Val = 0;
@@ -251,7 +251,7 @@ namespace RallaRen.Unit
 			{
 				// Slope clicks run 0 to 5, which are the six slope steps get_TypeSlope maps for
 				// Butterworth.
-				CKT_Ranges.InRange (ref value,(byte)0,(byte)5);
+				CKT_Ranges.InRange (ref value,CKT_DN9848Constants.HIGH_PASS_FILTER_SLOPE_MIN,CKT_DN9848Constants.HIGH_PASS_FILTER_SLOPE_MAX);
 				if (value != m_Slope)
 				{
 					m_Slope = value;
@@ -395,7 +395,7 @@ namespace RallaRen.Unit
 		{
 			bool r = false;
 			// Gain in dB is limited to 0 to 6 before conversion to clicks.
-			CKT_Ranges.InRange (ref Val,(float)0,(float)6);
+			CKT_Ranges.InRange (ref Val,CKT_DN9848_SIConstants.HPFGainMin,CKT_DN9848_SIConstants.HPFGainMax);
 					
 			//Obtains the click representation of the spec'd value.
 			//This function checks the members and returns the value the conversion 
@@ -423,7 +423,7 @@ namespace RallaRen.Unit
 			set
 			{
 				// Gain clicks run 0 to 60.
-				CKT_Ranges.InRange (ref value,(byte)0,(byte)60);
+				CKT_Ranges.InRange (ref value,CKT_DN9848Constants.HIGH_PASS_FILTER_GAIN_MIN,CKT_DN9848Constants.HIGH_PASS_FILTER_GAIN_MAX);
 				if (value != m_Gain)
 				{
 					m_Gain = value;
@@ -475,7 +475,7 @@ namespace RallaRen.Unit
 		{
 			// Made without the messaging object, so the constructor's Reset sends no defaults on
 			// this channel. The copied values below match what the device holds.
-			CKT_HPF HPFRetVal = new CKT_HPF((short)m_ChannelNumber,null);
+			CKT_HPF HPFRetVal = new CKT_HPF(m_ChannelNumber,null);
 			if (HPFRetVal != null)
 			{
 				HPFRetVal.m_MsgObj = m_MsgObj;
@@ -564,7 +564,7 @@ namespace RallaRen.Unit
 				DataStream[0] = m_ChannelNumber;
 				Save(ref nIndex, DataStream);
 				// A failed send is only logged. The new value stays stored locally.
-				if(!m_MsgObj.SendMessage(DN9848Message.SetOutputHPF, (short)m_ChannelNumber, DataStream, false, true))
+				if(!m_MsgObj.SendMessage(DN9848Message.SetOutputHPF, m_ChannelNumber, DataStream, false, true))
 				{
 					CKT_ErrorObject.AddError(KT_ErrorSeverity.proError, "HPF message could not be sent", "CKT_HPF.SendMessage()");
 				}

@@ -135,7 +135,7 @@ namespace RallaRen.Unit
             bool bChanged = false; //track changes on the Frequency of the instance.
 
             //enforce range
-            CKT_Ranges.InRange(ref Val, 50.0f, 20000.0f);
+            CKT_Ranges.InRange(ref Val, CKT_DN9848_SIConstants.LPFFreqMin, CKT_DN9848_SIConstants.LPFFreqMax);
             //convert to Clicks
             byte temp = CKT_DN9848Convert.FrequencyToByte(Val);
             if (temp != m_Frequency)
@@ -159,7 +159,7 @@ namespace RallaRen.Unit
             {
                 // The range is 28..210 clicks, and 210 is the Reset default. The message is sent
                 // before the grouping check, so linked updates still reach the device.
-                CKT_Ranges.InRange(ref value, (byte)28, (byte)210);
+                CKT_Ranges.InRange(ref value, CKT_DN9848Constants.LOW_PASS_FILTER_FREQUENCY_MIN, CKT_DN9848Constants.LOW_PASS_FILTER_FREQUENCY_MAX);
                 if (value != m_Frequency)
                 {
                     m_Frequency = value;
@@ -252,7 +252,7 @@ namespace RallaRen.Unit
                 case enLPFType.Butterworth:
                 case enLPFType.LinkwitzReily:
                 case enLPFType.Bessel:
-                    CKT_Ranges.InRange(ref Val, (short)0, (short)48);
+                    CKT_Ranges.InRange(ref Val, CKT_DN9848_SIConstants.LPFSlopeMin, CKT_DN9848_SIConstants.LPFSlopeMax);
                     break;
                 default:
                     Val = 0;
@@ -284,7 +284,7 @@ namespace RallaRen.Unit
             set
             {
                 // 0..5 matches the six slope cases that get_TypeSlope recognises.
-                CKT_Ranges.InRange(ref value, (byte)0, (byte)5);
+                CKT_Ranges.InRange(ref value, CKT_DN9848Constants.LOW_PASS_FILTER_SLOPE_MIN, CKT_DN9848Constants.LOW_PASS_FILTER_SLOPE_MAX);
                 if (value != m_Slope)
                 {
                     m_Slope = value;
@@ -394,7 +394,7 @@ namespace RallaRen.Unit
         {
             // Made without the messaging object, so the constructor's Reset sends no defaults for
             // this channel. The copied fields below match what the device holds.
-            CKT_LPF lpf = new CKT_LPF((short)m_ChannelNumber, null);
+            CKT_LPF lpf = new CKT_LPF(m_ChannelNumber, null);
             if (lpf != null)
             {
                 lpf.m_MsgObj = m_MsgObj;

@@ -101,7 +101,7 @@ namespace RallaRen.Unit
 				// LimiterThresholdToByte converts the value.
 				if (CKT_Ranges.InRange(ref value,
 					CKT_DN9848Convert.ByteToLimiterThreshold(CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MAX),
-					CKT_DN9848Convert.ByteToLimiterThreshold(0)))
+					CKT_DN9848Convert.ByteToLimiterThreshold(CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MIN)))
 				{
 					byte c = CKT_DN9848Convert.LimiterThresholdToByte(value);
 					if (this.m_Threshold != c)
@@ -132,7 +132,7 @@ namespace RallaRen.Unit
 			{
 				// The value is stored only when InRange succeeds and differs from the current
 				// value. Only then is it sent and reported.
-				if (CKT_Ranges.InRange(ref value, (byte)0, (byte)64) && this.m_Threshold != value)
+				if (CKT_Ranges.InRange(ref value, CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MIN, CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MAX) && this.m_Threshold != value)
 				{
 					this.m_Threshold = value;
 					this.m_ThresholdDiff = 0;
@@ -239,7 +239,7 @@ namespace RallaRen.Unit
 			set
 			{
 				// Release clicks run 0 to 249.
-				if (CKT_Ranges.InRange(ref value, (byte)0, (byte)249) && this.m_Release != value)
+				if (CKT_Ranges.InRange(ref value, CKT_DN9848Constants.OUTPUT_LIMITER_RELEASE_MIN, CKT_DN9848Constants.OUTPUT_LIMITER_RELEASE_MAX) && this.m_Release != value)
 				{
 					this.m_Release = value;
 					this.m_ReleaseDiff = 0;
@@ -527,7 +527,7 @@ namespace RallaRen.Unit
 				OnLimiterChanged(m_ChannelNumber, 
 							flThld,m_Threshold,
 							flRel,m_Release,
-							(enKnee)m_Knee,m_Bypass);
+							m_Knee,m_Bypass);
 			}			  
 		}
 		/// <summary>
