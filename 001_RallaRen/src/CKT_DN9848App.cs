@@ -125,7 +125,7 @@ namespace RallaRen
                 // Returns the first unit whose UnitNumber matches, or null when none does.
                 foreach (IKT_DN9848Unit Unit in m_UnitList)
                 {
-                    if (UnitNumber == (Unit.UnitNumber))
+                    if (UnitNumber == Unit.UnitNumber)
                     {
                         pUnit = Unit;
                         break;
@@ -182,7 +182,7 @@ namespace RallaRen
                 {
                     foreach(IKT_DN9848Unit Unit in m_UnitList)
                     {
-                        ((IDisposable)Unit).Dispose();
+                        Unit.Dispose();
                     }
 
                     this.m_UnitList.Clear();
@@ -230,11 +230,11 @@ namespace RallaRen
 				// Initial capacities match DN9848MAXNUMBERINDOC (16), DN9848MAXINPUTGROUPS (16)
 				// and DN9848MAXOUTPUTGROUPS (32). These are starting sizes only, since an
 				// ArrayList grows past them.
-				m_UnitList = new ArrayList(16);
+				m_UnitList = new ArrayList(CKT_DN9848Constants.DN9848MAXNUMBERINDOC);
                 m_GroupManager = new CKT_DN9848GroupManager();
                 m_GroupManager.OnDN9848GroupLoaded +=new DN9848GroupLoaded(m_GroupManager_OnDN9848GroupLoaded);
-                m_InputGroupList = new ArrayList(16);
-                m_OutputGroupList = new ArrayList(32);
+                m_InputGroupList = new ArrayList(CKT_DN9848Constants.DN9848MAXINPUTGROUPS);
+                m_OutputGroupList = new ArrayList(CKT_DN9848Constants.DN9848MAXOUTPUTGROUPS);
                 // This subscription is static, so it keeps this instance reachable until Dispose
                 // removes it with an equal delegate.
                 CKT_DN9848Constants.OnDefaultTemperatureChanged += new DN9848DefaultTemperatureChanged(CKT_DN9848Constants_OnDefaultTemperatureChanged);
@@ -342,7 +342,7 @@ namespace RallaRen
 				// Removing references to the device
 				// this will cause it to be garbage collected eventually
 				m_UnitList.Remove(Unit);		// remove from local list
-				((IDisposable)Unit).Dispose();
+				Unit.Dispose();
 				// Only the local parameter is cleared here; the caller's reference is unaffected.
 				Unit = null;
 
@@ -470,7 +470,7 @@ namespace RallaRen
             {
                 m_OutputGroupList.Remove(OldGroup);
             }
-            ((IDisposable)OldGroup).Dispose();
+            OldGroup.Dispose();
             OldGroup = null;
         }
 
@@ -483,7 +483,7 @@ namespace RallaRen
             {
                 IKT_Group OldGroup = (IKT_Group)m_InputGroupList[i];
                 m_InputGroupList.Remove(OldGroup);
-                ((IDisposable)OldGroup).Dispose();
+                OldGroup.Dispose();
                 OldGroup = null;
               }
 
@@ -491,7 +491,7 @@ namespace RallaRen
             {
                 IKT_Group OldGroup = (IKT_Group)m_OutputGroupList[i];
                 m_OutputGroupList.Remove(OldGroup);
-                ((IDisposable)OldGroup).Dispose();
+                OldGroup.Dispose();
                 OldGroup = null;
             }
 
@@ -589,7 +589,7 @@ namespace RallaRen
         {
             get
             {
-                return (IKT_DN9848GroupManager)m_GroupManager;
+                return m_GroupManager;
             }
         }
 	}

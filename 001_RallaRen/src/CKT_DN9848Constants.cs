@@ -432,7 +432,7 @@ namespace RallaRen
         {
             // Index 0 is the least significant bit. For example, source 0x05 gives true for index
             // 0 and 2 and false for index 1.
-            return ((source >> index) &(int) 0x01) == 0 ? false : true;
+            return ((source >> index) & 0x01) == 0 ? false : true;
         }
         
     }
