@@ -394,11 +394,11 @@ namespace RallaRen.Group
 				m_GroupItems.Remove(ChannelID);
 
 				// now we have to find out which group(s) this item belonged to
-				IKT_Group[]	GroupIDs = GetGroups(ChannelID);
-				for(int i = 0 ; i < GroupIDs.Length ; i++)
+				IKT_Group[]	Groups = GetGroups(ChannelID);
+				for(int i = 0 ; i < Groups.Length ; i++)
 				{
 					// remove all associations between this item and any groups
-					RemoveRelationship(enRelationshipType.Channel, GroupIDs[i].ID, ChannelID);
+					RemoveRelationship(enRelationshipType.Channel, Groups[i].ID, ChannelID);
 				}
 			}
 			catch(Exception ex)
@@ -740,7 +740,7 @@ namespace RallaRen.Group
 											CKTGrp.Name = Group.Name;
 											CKTGrp.Sections = Group.Sections;
 											Group = null;
-											NewGroup = (IKT_Group)CKTGrp;
+											NewGroup = CKTGrp;
 											CKTGrp = null;
 										}
 										else
@@ -749,7 +749,7 @@ namespace RallaRen.Group
 											CKTGrp.Name = Group.Name;
 											CKTGrp.Sections = Group.Sections;
 											Group = null;
-											NewGroup = (IKT_Group)CKTGrp;
+											NewGroup = CKTGrp;
 											CKTGrp = null;
 										}
 

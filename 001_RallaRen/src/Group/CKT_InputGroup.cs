@@ -463,7 +463,7 @@ namespace RallaRen.Group
 				{
 					// issue updates
 					if((m_Items[count] != null) &&
-						(Channel_ID != (m_Items[count].ID)))
+						(Channel_ID != m_Items[count].ID))
 					{
 						// update the associates
 						m_Items[count].PEQFilters.UpdateAbsolutes(

@@ -80,13 +80,13 @@ namespace RallaRen.Group {
                     }
                 }
 
-                Unit.IKT_DN9848OutputChannel[] Source = new RallaRen.Unit.IKT_DN9848OutputChannel[ItemsCount];
+                Unit.IKT_DN9848OutputChannel[] Result = new RallaRen.Unit.IKT_DN9848OutputChannel[ItemsCount];
                 for (int lp = 0, Index = 0; lp < m_Items.Length; lp++) {
                     if (m_Items[lp] != null) {
-                        Source[Index++] = m_Items[lp];
+                        Result[Index++] = m_Items[lp];
                     }
                 }
-                return (Source);
+                return (Result);
             }
         }
 
@@ -100,13 +100,13 @@ namespace RallaRen.Group {
                     }
                 }
 
-                Unit.IKT_HPF[] Source = new RallaRen.Unit.IKT_HPF[ItemsCount];
+                Unit.IKT_HPF[] Result = new RallaRen.Unit.IKT_HPF[ItemsCount];
                 for (int lp = 0, Index = 0; lp < m_HPFs.Length; lp++) {
                     if (m_HPFs[lp] != null) {
-                        Source[Index++] = m_HPFs[lp];
+                        Result[Index++] = m_HPFs[lp];
                     }
                 }
-                return (Source);
+                return (Result);
             }
         }
 
@@ -120,13 +120,13 @@ namespace RallaRen.Group {
                     }
                 }
 
-                Unit.IKT_LPF[] Source = new RallaRen.Unit.IKT_LPF[ItemsCount];
+                Unit.IKT_LPF[] Result = new RallaRen.Unit.IKT_LPF[ItemsCount];
                 for (int lp = 0, Index = 0; lp < m_LPFs.Length; lp++) {
                     if (m_LPFs[lp] != null) {
-                        Source[Index++] = m_LPFs[lp];
+                        Result[Index++] = m_LPFs[lp];
                     }
                 }
-                return (Source);
+                return (Result);
             }
         }
 
@@ -140,13 +140,13 @@ namespace RallaRen.Group {
                     }
                 }
 
-                Unit.IKT_PEQFilters[] Source = new RallaRen.Unit.IKT_PEQFilters[ItemsCount];
+                Unit.IKT_PEQFilters[] Result = new RallaRen.Unit.IKT_PEQFilters[ItemsCount];
                 for (int lp = 0, Index = 0; lp < m_PEQs.Length; lp++) {
                     if (m_PEQs[lp] != null) {
-                        Source[Index++] = m_PEQs[lp];
+                        Result[Index++] = m_PEQs[lp];
                     }
                 }
-                return (Source);
+                return (Result);
             }
         }
 
@@ -160,13 +160,13 @@ namespace RallaRen.Group {
                     }
                 }
 
-                Unit.IKT_Compressor[] Source = new RallaRen.Unit.IKT_Compressor[ItemsCount];
+                Unit.IKT_Compressor[] Result = new RallaRen.Unit.IKT_Compressor[ItemsCount];
                 for (int lp = 0, Index = 0; lp < m_Compressors.Length; lp++) {
                     if (m_Compressors[lp] != null) {
-                        Source[Index++] = m_Compressors[lp];
+                        Result[Index++] = m_Compressors[lp];
                     }
                 }
-                return (Source);
+                return (Result);
             }
         }
 
@@ -180,13 +180,13 @@ namespace RallaRen.Group {
                     }
                 }
 
-                Unit.IKT_Limiter[] Source = new RallaRen.Unit.IKT_Limiter[ItemsCount];
+                Unit.IKT_Limiter[] Result = new RallaRen.Unit.IKT_Limiter[ItemsCount];
                 for (int lp = 0, Index = 0; lp < m_Limiters.Length; lp++) {
                     if (m_Limiters[lp] != null) {
-                        Source[Index++] = m_Limiters[lp];
+                        Result[Index++] = m_Limiters[lp];
                     }
                 }
-                return (Source);
+                return (Result);
             }
         }
 
@@ -345,8 +345,7 @@ namespace RallaRen.Group {
 
         public override void FilterNotify(FILTERGROUP_MESSAGE_ID MsgId, byte Channel_ID, object DataValue) {
             if (m_Items.Length > 0) {
-                FILTERGROUP_MESSAGE_ID eMsg = MsgId;
-                switch (eMsg) {
+                switch (MsgId) {
                     case FILTERGROUP_MESSAGE_ID.APF_TYPE:
                     case FILTERGROUP_MESSAGE_ID.APF_FREQUENCY:
                     case FILTERGROUP_MESSAGE_ID.APF_Q:
