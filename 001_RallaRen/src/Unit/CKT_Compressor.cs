@@ -653,9 +653,9 @@ namespace RallaRen.Unit
             // it up.
             temp = (short)(Difference + m_Attack + m_AttackDiff);
             short bound = 0;
-            if ((Difference + m_Attack) > 147 & m_Attack < 147)
+            if ((Difference + m_Attack) > CKT_DN9848Constants.COMPRESSOR_ATTACK_MAX & m_Attack < CKT_DN9848Constants.COMPRESSOR_ATTACK_MAX)
             {
-                bound = (short)(m_Attack - 147);
+                bound = (short)(m_Attack - CKT_DN9848Constants.COMPRESSOR_ATTACK_MAX);
 
             }
             else if ((Difference + m_Attack) < 0 & m_Attack > 0)
@@ -663,7 +663,7 @@ namespace RallaRen.Unit
                 bound = m_Attack;
             }
 
-            if (CKT_Ranges.InRange(ref temp, (short)0,(short)147))
+            if (CKT_Ranges.InRange(ref temp, CKT_DN9848Constants.COMPRESSOR_ATTACK_MIN, CKT_DN9848Constants.COMPRESSOR_ATTACK_MAX))
             {
                 m_AttackDiff = 0;
             }
@@ -693,9 +693,9 @@ namespace RallaRen.Unit
             short temp = 0;
             temp = (short)(Difference + m_Release + m_ReleaseDiff);
             short bound = 0;
-            if ((Difference + m_Release) > 199 & m_Release < 199)
+            if ((Difference + m_Release) > CKT_DN9848Constants.COMPRESSOR_RELEASE_MAX & m_Release < CKT_DN9848Constants.COMPRESSOR_RELEASE_MAX)
             {
-                bound = (short)(m_Release - 199);
+                bound = (short)(m_Release - CKT_DN9848Constants.COMPRESSOR_RELEASE_MAX);
 
             }
             else if ((Difference + m_Release) < 0 & m_Release > 0)
@@ -703,7 +703,7 @@ namespace RallaRen.Unit
                 bound = m_Release;
             }
 
-            if (CKT_Ranges.InRange(ref temp, (short)0, (short)199))
+            if (CKT_Ranges.InRange(ref temp, CKT_DN9848Constants.COMPRESSOR_RELEASE_MIN, CKT_DN9848Constants.COMPRESSOR_RELEASE_MAX))
             {
                 m_ReleaseDiff = 0;
             }
@@ -733,9 +733,9 @@ namespace RallaRen.Unit
             short temp = 0;
             temp = (short)(Difference + m_Ratio + m_RatioDiff);
             short bound = 0;
-            if ((Difference + m_Ratio) > 4 & m_Ratio < 4)
+            if ((Difference + m_Ratio) > CKT_DN9848Constants.COMPRESSOR_RATIO_MAX & m_Ratio < CKT_DN9848Constants.COMPRESSOR_RATIO_MAX)
             {
-                bound = (short)(m_Ratio - 4);
+                bound = (short)(m_Ratio - CKT_DN9848Constants.COMPRESSOR_RATIO_MAX);
 
             }
             else if ((Difference + m_Ratio) < 0 & m_Ratio > 0)
@@ -743,7 +743,7 @@ namespace RallaRen.Unit
                 bound = m_Ratio;
             }
 
-            if (CKT_Ranges.InRange(ref temp, (short)0, (short)4))
+            if (CKT_Ranges.InRange(ref temp, CKT_DN9848Constants.COMPRESSOR_RATIO_MIN, CKT_DN9848Constants.COMPRESSOR_RATIO_MAX))
             {
                 m_RatioDiff = 0;
             }
@@ -777,9 +777,9 @@ namespace RallaRen.Unit
             // bound is the negative of the part of the step that still fits inside the range, so
             // adding it to Difference leaves only the overshoot. For example, at 305 a step of +8
             // gives bound -5, and 8 - 5 = 3 clicks over the top.
-            if ((Difference + m_Threshold) > 310 & m_Threshold < 310)
+            if ((Difference + m_Threshold) > CKT_DN9848Constants.COMPRESSOR_THRESHOLD_MAX & m_Threshold < CKT_DN9848Constants.COMPRESSOR_THRESHOLD_MAX)
             {
-                bound = (short)(m_Threshold - 310);
+                bound = (short)(m_Threshold - CKT_DN9848Constants.COMPRESSOR_THRESHOLD_MAX);
 
             }
             else if ((Difference + m_Threshold) < 0 & m_Threshold > 0)
@@ -788,7 +788,7 @@ namespace RallaRen.Unit
             }
 
             // Once the running sum is back inside the range, the stored overshoot is cleared.
-            if (CKT_Ranges.InRange(ref temp, (short)0, (short)310))
+            if (CKT_Ranges.InRange(ref temp, CKT_DN9848Constants.COMPRESSOR_THRESHOLD_MIN, CKT_DN9848Constants.COMPRESSOR_THRESHOLD_MAX))
             {
                 m_ThresholdDiff = 0;
             }

@@ -167,7 +167,7 @@ namespace RallaRen.Unit
 
         void CreateChannels()
         {
-            for (int chan = 0; chan < 4; chan++)
+            for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
             {
                 m_arrInputs[chan] = new CKT_DN9848InputChannel((short)chan, m_MsgObj, m_GroupManager);
                 m_arrInputs[chan].OnInputChannelGainDelayChanged += new InputChannelGainDelayChanged(CKT_DN9848Unit_OnInputChannelGainDelayChanged);
@@ -184,7 +184,7 @@ namespace RallaRen.Unit
                 m_arrInputs[chan].UnitName = m_UnitName;
                 m_arrInputs[chan].UnitNumber = m_UnitNumber;
             }
-            for (int chan = 0; chan < 8; chan++)
+            for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
             {
                 m_arrOutputs[chan] = new CKT_DN9848OutputChannel((short)chan, m_MsgObj, m_GroupManager);
                 m_arrOutputs[chan].OnGroupingChanged += new GroupingChangedDelegate(OnGroupingChanged);
@@ -211,7 +211,7 @@ namespace RallaRen.Unit
 
         public void ReloadBlankMemories()
         {
-            for (int memCount = 0; memCount < 37; ++memCount)
+            for (int memCount = 0; memCount < CKT_DN9848Constants.DN9848MAXMEMORIRESINUNIT; ++memCount)
             {
                 m_Memories[memCount].Dispose();
                 m_Memories[memCount] = null;
@@ -223,9 +223,9 @@ namespace RallaRen.Unit
 
         void CreateMemories()
         {
-            for (int memCount = 0; memCount < 37; ++memCount)
+            for (int memCount = 0; memCount < CKT_DN9848Constants.DN9848MAXMEMORIRESINUNIT; ++memCount)
             {
-                if (memCount < 5)        // user memories 0 thru 4
+                if (memCount < CKT_DN9848Constants.DN9848MAX_USER_MEMORIES)        // user memories 0 thru 4
                 {
                     CKT_Memory newMem = new CKT_Memory(enMemoryType.User, (short)memCount);
                     m_Memories[memCount] = newMem;
@@ -260,11 +260,11 @@ namespace RallaRen.Unit
                     }
                     m_PortConfig.UnitName = m_UnitName;
 
-                    for (int chan = 0; chan < 4; chan++)
+                    for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
                     {
                         m_arrInputs[chan].UnitName = m_UnitName;
                     }
-                    for (int chan = 0; chan < 8; chan++)
+                    for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
                     {
                         m_arrOutputs[chan].UnitName = m_UnitName;
                     }
@@ -299,11 +299,11 @@ namespace RallaRen.Unit
                     m_bIsDirty = true;
 
                     m_UnitNumber = value;
-                    for (int chan = 0; chan < 4; chan++)
+                    for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
                     {
                         m_arrInputs[chan].UnitNumber = m_UnitNumber;
                     }
-                    for (int chan = 0; chan < 8; chan++)
+                    for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
                     {
                         m_arrOutputs[chan].UnitNumber = m_UnitNumber;
                     }
@@ -358,11 +358,11 @@ namespace RallaRen.Unit
                 if (m_UnitTemperature != value)
                 {
                     m_UnitTemperature = value;
-                    for (int chan = 0; chan < 4; chan++)
+                    for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
                     {
                         m_arrInputs[chan].Temperature = m_UnitTemperature;
                     }
-                    for (int chan = 0; chan < 8; chan++)
+                    for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
                     {
                         m_arrOutputs[chan].Temperature = m_UnitTemperature;
                     }
@@ -384,7 +384,7 @@ namespace RallaRen.Unit
 
             if (m_arrInputs != null)
             {
-                for (int chan = 0; chan < 4; chan++)
+                for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
                 {
                     m_arrInputs[chan].OnInputChannelGainDelayChanged -= new InputChannelGainDelayChanged(CKT_DN9848Unit_OnInputChannelGainDelayChanged);
                     m_arrInputs[chan].OnInputChannelNameChanged -= new InputChannelNameChanged(CKT_DN9848Unit_OnInputChannelNameChanged);
@@ -407,7 +407,7 @@ namespace RallaRen.Unit
 
             if (m_arrOutputs != null)
             {
-                for (int chan = 0; chan < 8; chan++)
+                for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
                 {
                     m_arrOutputs[chan].OnGroupingChanged -= new GroupingChangedDelegate(OnGroupingChanged);
                     m_arrOutputs[chan].OnOutputChannelLevelDelayChanged -= new OutputChannelLevelDelayChanged(CKT_DN9848Unit_OnOutputChannelLevelDelayChanged);
@@ -488,7 +488,7 @@ namespace RallaRen.Unit
 
             if (m_Memories != null)
             {
-                for (int memCount = 0; memCount < 37; ++memCount)
+                for (int memCount = 0; memCount < CKT_DN9848Constants.DN9848MAXMEMORIRESINUNIT; ++memCount)
                 {
                     m_Memories[memCount].Dispose();
                     m_Memories[memCount] = null;
@@ -504,7 +504,7 @@ namespace RallaRen.Unit
         {
             if (m_arrInputs != null)
             {
-                if (index >= 0 && index < 4)
+                if (index >= 0 && index < CKT_DN9848Constants.DN9848MAXINPUTS)
                 {
                     return m_arrInputs[index];
                 }
@@ -516,7 +516,7 @@ namespace RallaRen.Unit
         {
             if (m_arrOutputs != null)
             {
-                if (index >= 0 && index < 8)
+                if (index >= 0 && index < CKT_DN9848Constants.DN9848MAXOUTPUTS)
                 {
                     return m_arrOutputs[index];
                 }
@@ -627,11 +627,11 @@ namespace RallaRen.Unit
                     }
                 }
                 byte NoJacksOut = 0x00;
-                for (int chan = 0; chan < 4; chan++)
+                for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
                 {
                     m_arrInputs[chan].UpdateMetering(false, NoJacksOut);
                 }
-                for (int chan = 0; chan < 8; chan++)
+                for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
                 {
                     m_arrOutputs[chan].UpdateMetering(false, NoJacksOut);
                 }
@@ -675,7 +675,7 @@ namespace RallaRen.Unit
                 }
                 if (!UnitClip)
                 {
-                    for (int chan = 0; chan < 8; chan++)
+                    for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
                     {
                         if (0xB0 <= Message[9 + chan * 3])
                         {
@@ -684,7 +684,7 @@ namespace RallaRen.Unit
                         }
                     }
                 }
-                for (int chan = 0; chan < 8; chan++)
+                for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
                 {
                     if (0x01 < Message[11 + chan * 3])
                     {
@@ -707,13 +707,13 @@ namespace RallaRen.Unit
         private void UpdateGroupingMeters(byte[] Message)
         {
             int index = 0;
-            for (int chan = 0; chan < 4; chan++)
+            for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
             {
                 m_arrInputs[chan].UpdateMetering((IsBitSet(Message[8], chan)), Message[index]);
                 index += 2;
             }
             index = 9;
-            for (int chan = 0; chan < 8; chan++)
+            for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
             {
                 m_arrOutputs[chan].UpdateMetering((IsBitSet(Message[33], chan)), Message[index]);
                 index += 3;
@@ -1015,7 +1015,7 @@ namespace RallaRen.Unit
 							Data[0] = Convert.ToByte(m_SystemProtect);
 							
 							int passLen = m_SystemProtectPassword.Length;
-							for (int cnt = 0; cnt < 13; cnt++)
+							for (int cnt = 0; cnt < CKT_DN9848Constants.DN9848LOCKINGPROTECTPWD_LENGTH; cnt++)
 							{
 								if (cnt < passLen)
 								{
@@ -1030,7 +1030,7 @@ namespace RallaRen.Unit
 							Data[14] = (byte)m_PanelLock;
 							lockIndex = 15;
 							passLen = m_PanelLockPassword.Length;
-							for (int cnt = 0; cnt < 13; cnt++)
+							for (int cnt = 0; cnt < CKT_DN9848Constants.DN9848LOCKINGPROTECTPWD_LENGTH; cnt++)
 							{
 								if (cnt < passLen)
 								{
@@ -1138,13 +1138,13 @@ namespace RallaRen.Unit
 			
 			if (m_arrInputs != null)
 			{
-				for (int Count = 0; Count < 4 && retVal != false; Count++)
+				for (int Count = 0; Count < CKT_DN9848Constants.DN9848MAXINPUTS && retVal != false; Count++)
 				{
 					retVal = m_arrInputs[Count].LoadData(ref LoadIndex, Data);
 				}
 				if (m_arrOutputs != null)
 				{
-					for (int Count = 0; Count < 8 && retVal != false; Count++)
+					for (int Count = 0; Count < CKT_DN9848Constants.DN9848MAXOUTPUTS && retVal != false; Count++)
 					{
 						retVal = m_arrOutputs[Count].LoadData(ref LoadIndex, Data);
 					}
@@ -1185,11 +1185,11 @@ namespace RallaRen.Unit
 			
 			Data[Index++] = FILE_VERSION; // save the version
 			
-			for (int Count = 0; Count < 4 && retVal != false; Count++)
+			for (int Count = 0; Count < CKT_DN9848Constants.DN9848MAXINPUTS && retVal != false; Count++)
 			{
 				retVal = m_arrInputs[Count].SaveData(ref Index, Data);
 			}			
-			for (int Count = 0; Count < 8 && retVal != false; Count++)
+			for (int Count = 0; Count < CKT_DN9848Constants.DN9848MAXOUTPUTS && retVal != false; Count++)
 			{
 				retVal = m_arrOutputs[Count].SaveData(ref Index, Data);
 			}
@@ -1521,14 +1521,14 @@ namespace RallaRen.Unit
                         tranfer = xmlFileReader.Value;
                         Data = Convert.FromBase64String(tranfer);
 
-                        for (int chan = 0; chan < 4; chan++)
+                        for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
                         {
                             m_arrInputs[chan].ID = Data[index++];
                             m_arrInputs[chan].UnitNumber = m_UnitNumber;
                             m_arrInputs[chan].UnitName = m_UnitName;
                         }
 
-                        for (int chan = 0; chan < 8; chan++)
+                        for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
                         {
                             m_arrOutputs[chan].ID = Data[index++];
                             m_arrOutputs[chan].UnitNumber = m_UnitNumber;
@@ -1570,7 +1570,7 @@ namespace RallaRen.Unit
                         Data = Convert.FromBase64String(tranfer);
 
                         bool current = false;
-                        for (int chan = 0; chan < 4; chan++)
+                        for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
                         {
                             current = Convert.ToBoolean(Data[index++]);
                             if (current != false)
@@ -1583,7 +1583,7 @@ namespace RallaRen.Unit
                             }
                         }
 
-                        for (int chan = 0; chan < 8; chan++)
+                        for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
                         {
 
                             m_arrOutputs[chan].set_InPEQGroup(Convert.ToBoolean(Data[index++]), null);
@@ -1623,7 +1623,7 @@ namespace RallaRen.Unit
                         this.LoadMemory(ref index, Data);
                         //memory now contains current working memory..
 
-                        for (int memCount = 0; memCount < 37; ++memCount)
+                        for (int memCount = 0; memCount < CKT_DN9848Constants.DN9848MAXMEMORIRESINUNIT; ++memCount)
                         {
                             xmlFileReader.MoveToNextAttribute();
 
@@ -1661,7 +1661,7 @@ namespace RallaRen.Unit
 
                 this.SaveMemory(ref index, Data);
                 xmlFileWriter.WriteAttributeString("W", Convert.ToBase64String(Data));
-                for (int memCount = 0; memCount < 37; ++memCount)
+                for (int memCount = 0; memCount < CKT_DN9848Constants.DN9848MAXMEMORIRESINUNIT; ++memCount)
                 {
                     index = 0;
                     m_Memories[memCount].SaveMemory(ref index, Data);
@@ -1687,12 +1687,12 @@ namespace RallaRen.Unit
                 byte[] Data = new byte[12];
                 int index = 0;
 
-                for (int chan = 0; chan < 4; chan++)
+                for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
                 {
                     Data[index++] = m_arrInputs[chan].ID;
                 }
 
-                for (int chan = 0; chan < 8; chan++)
+                for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
                 {
                     Data[index++] = m_arrOutputs[chan].ID;
                 }
@@ -1716,12 +1716,12 @@ namespace RallaRen.Unit
                 byte[] Data = new byte[20];
                 int index = 0;
 
-                for (int chan = 0; chan < 4; chan++)
+                for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
                 {
                     Data[index++] = Convert.ToByte(m_arrInputs[chan].InPEQGroup);
                 }
 
-                for (int chan = 0; chan < 8; chan++)
+                for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
                 {
                     Data[index++] = Convert.ToByte(m_arrOutputs[chan].InPEQGroup);
                     Data[index++] = Convert.ToByte(m_arrOutputs[chan].InFiltersGroup);
@@ -1867,7 +1867,7 @@ namespace RallaRen.Unit
                         retVal = ResetMemory();
                         break;
                     case enMemoryType.User:
-                        for (int counter = 0; counter < 5; counter++)
+                        for (int counter = 0; counter < CKT_DN9848Constants.DN9848MAX_USER_MEMORIES; counter++)
                         {
                             retVal = m_Memories[counter].ResetMemory();
                             if (!retVal)
@@ -1876,9 +1876,9 @@ namespace RallaRen.Unit
 
                         break;
                     case enMemoryType.System:
-                        for (int counter = 0; counter < 32; counter++)
+                        for (int counter = 0; counter < CKT_DN9848Constants.DN9848MAX_SYSTEM_MEMORIES; counter++)
                         {
-                            retVal = m_Memories[counter + 5].ResetMemory();
+                            retVal = m_Memories[counter + CKT_DN9848Constants.DN9848MAX_USER_MEMORIES].ResetMemory();
                             if (!retVal)
                                 break;
                         }
@@ -2010,7 +2010,7 @@ namespace RallaRen.Unit
         {
             string[] names = new string[38];
             names[0] = "W     " + m_WorkingMemoryName;
-            for (int counter = 0; counter < 37; counter++)
+            for (int counter = 0; counter < CKT_DN9848Constants.DN9848MAXMEMORIRESINUNIT; counter++)
             {
                 names[counter + 1] = m_Memories[counter].MemoryNumberString + " " + m_Memories[counter].MemoryName;
             }
@@ -2045,7 +2045,7 @@ namespace RallaRen.Unit
             }
             int index = 0;
             int Memnumber = Message[0];
-            if (Memnumber >= 5)
+            if (Memnumber >= CKT_DN9848Constants.DN9848MAX_USER_MEMORIES)
             {
                 return;
             }
@@ -2114,11 +2114,11 @@ namespace RallaRen.Unit
                 m_PanelLock = PanelLock;
                 m_SystemProtect = SystemProtect;
 
-                for (int lChan = 0; lChan < 4; lChan++)
+                for (int lChan = 0; lChan < CKT_DN9848Constants.DN9848MAXINPUTS; lChan++)
                 {
                     m_arrInputs[lChan].set_LockingInfo(m_PanelLock);
                 }
-                for (int lChan = 0; lChan < 8; lChan++)
+                for (int lChan = 0; lChan < CKT_DN9848Constants.DN9848MAXOUTPUTS; lChan++)
                 {
                     m_arrOutputs[lChan].set_LockingInfo(m_PanelLock, m_SystemProtect);
                 }
@@ -2216,11 +2216,11 @@ namespace RallaRen.Unit
 			{
 				OnLockFlagsChanged(m_PanelLock, m_SystemProtect);
 			}
-			for (int lChan = 0; lChan < 4; lChan++)
+			for (int lChan = 0; lChan < CKT_DN9848Constants.DN9848MAXINPUTS; lChan++)
             {
                 m_arrInputs[lChan].set_LockingInfo(m_PanelLock);
             }
-            for (int lChan = 0; lChan < 8; lChan++)
+            for (int lChan = 0; lChan < CKT_DN9848Constants.DN9848MAXOUTPUTS; lChan++)
             {
                 m_arrOutputs[lChan].set_LockingInfo(m_PanelLock, m_SystemProtect);
             }
@@ -2238,7 +2238,7 @@ namespace RallaRen.Unit
 				}
                 retVal = SendMessage(DN9848Message.GetWorkingMemory);
             }
-			else if (Index < 5)
+			else if (Index < CKT_DN9848Constants.DN9848MAX_USER_MEMORIES)
             {
                 retVal = SendIndexedMessage(DN9848Message.GetAUserMemory, Index);
             }
@@ -2263,7 +2263,7 @@ namespace RallaRen.Unit
             {
                 retVal = SendMessage(DN9848Message.SetWorkingMemory);
             }
-            else if (Index < 5)
+            else if (Index < CKT_DN9848Constants.DN9848MAX_USER_MEMORIES)
             {
                 retVal = SendIndexedMessage(DN9848Message.SetAUserMemory, Index );
             }
@@ -2350,11 +2350,11 @@ namespace RallaRen.Unit
         #region Shutdown
         public void ShutDown()
         {
-            for (int chan = 0; chan < 4; chan++)
+            for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
             {
                 m_arrInputs[chan].ShutDown();
             }
-            for (int chan = 0; chan < 8; chan++)
+            for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
             {
                 m_arrOutputs[chan].ShutDown();
             }
@@ -2373,7 +2373,7 @@ namespace RallaRen.Unit
             get
             {
 				bool Ans = false;
-				for (int chan = 0; chan < 4; chan++)
+				for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
                 {
                     if (m_arrInputs[chan].InPEQGroup)
                     {
@@ -2384,7 +2384,7 @@ namespace RallaRen.Unit
 				
 				if (!Ans)
                 {
-					for (int chan = 0; chan < 8; chan++)
+					for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
 					{
 						m_arrOutputs[chan].set_LockingInfo(m_PanelLock, m_SystemProtect);
 						if (m_arrOutputs[chan].InPEQGroup || m_arrOutputs[chan].InFiltersGroup)
@@ -2400,11 +2400,11 @@ namespace RallaRen.Unit
 
         public void RemoveUnitFromGroups()
         {
-            for (int chan = 0; chan < 4; chan++)
+            for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXINPUTS; chan++)
             {
                 m_arrInputs[chan].RemoveChannelFromGroups();
             }
-            for (int chan = 0; chan < 8; chan++)
+            for (int chan = 0; chan < CKT_DN9848Constants.DN9848MAXOUTPUTS; chan++)
             {
                 m_arrOutputs[chan].RemoveChannelFromGroups();
             }

@@ -159,9 +159,9 @@ namespace RallaRen.Unit
 			// Overshoot removes the part of the step that still moves the value. For example, from
 			// 60 with +10 the target is 70 and the overshoot is -4, so 6 surplus clicks are
 			// remembered past 64.
-			if (Difference + m_Threshold > 64 && m_Threshold < 64)
+			if (Difference + m_Threshold > CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MAX && m_Threshold < CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MAX)
 			{
-				nOvershoot = (short)(m_Threshold - 64);
+				nOvershoot = (short)(m_Threshold - CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MAX);
 			}
 			else if (Difference + m_Threshold < 0 && m_Threshold > 0)
 			{
@@ -170,7 +170,7 @@ namespace RallaRen.Unit
 
 			// Once the total falls back inside 0 to 64 the surplus is cleared. For example, with 6
 			// remembered at 64, a step of -8 gives 62.
-			if (CKT_Ranges.InRange(ref nNewValue, (short)0, (short)64))
+			if (CKT_Ranges.InRange(ref nNewValue, CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MIN, CKT_DN9848Constants.OUTPUT_LIMITER_THRESHOLD_MAX))
 			{
 				this.m_ThresholdDiff = 0;
 			}
@@ -263,9 +263,9 @@ namespace RallaRen.Unit
 			nNewValue = (short)(Difference + m_Release + m_ReleaseDiff);
 
 			short nOvershoot = 0;
-			if (Difference + m_Release > 249 && m_Release < 249)
+			if (Difference + m_Release > CKT_DN9848Constants.OUTPUT_LIMITER_RELEASE_MAX && m_Release < CKT_DN9848Constants.OUTPUT_LIMITER_RELEASE_MAX)
 			{
-				nOvershoot = (short)(m_Release - 249);
+				nOvershoot = (short)(m_Release - CKT_DN9848Constants.OUTPUT_LIMITER_RELEASE_MAX);
 			}
 			else if (Difference + m_Release < 0 && m_Release > 0)
 			{
@@ -273,7 +273,7 @@ namespace RallaRen.Unit
 			}
 
 			// Back inside 0 to 249, the remembered surplus is cleared.
-			if (CKT_Ranges.InRange(ref nNewValue, (short)0, (short)249))
+			if (CKT_Ranges.InRange(ref nNewValue, CKT_DN9848Constants.OUTPUT_LIMITER_RELEASE_MIN, CKT_DN9848Constants.OUTPUT_LIMITER_RELEASE_MAX))
 			{
 				this.m_ReleaseDiff = 0;
 			}
