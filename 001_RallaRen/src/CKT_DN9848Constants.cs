@@ -57,25 +57,25 @@ namespace RallaRen
         /// <summary>Size of the map containing the current settings of the DN9848</summary>
         public const short DN9848_MEMORYMAP_SIZE = 898;
         /// <summary>Size of the map containing the input channel settings of the DN9848</summary>
-        public const short DN9849_MEMMAP_INPUTSIZE = 280;
+        public const short DN9848_MEMMAP_INPUTSIZE = 280;
         /// <summary>Size of the input channel map which contains the lock settings</summary>
-        public const short DN9849_MEMMAP_INPUTLOCKSIZE = 0;
+        public const short DN9848_MEMMAP_INPUTLOCKSIZE = 0;
         /// <summary>Size of the map containing the output settings</summary>
-        public const short DN9849_MEMMAP_OUTPUTSIZE = 592;
+        public const short DN9848_MEMMAP_OUTPUTSIZE = 592;
         /// <summary>Size of the map containing the output lock settings</summary>
-        public const short DN9849_MEMMAP_OUTPUTLOCKSIZE = 0;
+        public const short DN9848_MEMMAP_OUTPUTLOCKSIZE = 0;
         /// <summary>Maximum length of the memory name</summary>
-        public const short DN9849_MEMMAP_MEMORYNAMESIZE = 25;
+        public const short DN9848_MEMMAP_MEMORYNAMESIZE = 25;
         /// <summary>Size of the reserved memory</summary>
-        public const short DN9849_MEMMAP_RESERVESIZE = 57;
+        public const short DN9848_MEMMAP_RESERVESIZE = 57;
         /// <summary>Size of the checksum</summary>
-        public const short DN9849_MEMMAP_CHECKSUMSIZE = 2;
+        public const short DN9848_MEMMAP_CHECKSUMSIZE = 2;
         /// <summary>The maximum length of the nume for a memory</summary>
-        public const short DN9849_MEMORYNAMELENGTH = 24;
+        public const short DN9848_MEMORYNAMELENGTH = 24;
         /// <summary>Maximum length for an input name</summary>
-        public const short DN9849_INPUTNAMELENGTH = 7;
+        public const short DN9848_INPUTNAMELENGTH = 7;
         /// <summary>Maximum length for an output name</summary>
-        public const short DN9849_OUTPUTNAMELENGTH = 8;
+        public const short DN9848_OUTPUTNAMELENGTH = 8;
 
         /// <summary>
         /// Sample Rate for filter parameter calculations

@@ -15,7 +15,7 @@ namespace RallaRen.Unit
 	internal class CKT_DN9848InputChannel : IKT_DN9848InputChannel, IDisposable, RallaRen.Group.IKT_GroupItem
 	{
 		// Message and data stream lengths.
-		private const int tr_CHANNELNAME = CKT_DN9848Constants.DN9849_INPUTNAMELENGTH;			// Channel name length in the data stream.
+		private const int tr_CHANNELNAME = CKT_DN9848Constants.DN9848_INPUTNAMELENGTH;			// Channel name length in the data stream.
 		private const int tr_FULLCHANNELNAME = 9;		// Channel number plus the channel name in the message.
 		private const int tr_DELAYLENGTH = 3;
 		private const int tr_GAINLENGTH = 3;

@@ -480,7 +480,7 @@ namespace RallaRen.Unit {
                 Index += 1;
                 // Name: zero bytes are dropped and the padding spaces trimmed.
                 StringBuilder Name = new StringBuilder();
-                for (int a = 0; a < CKT_DN9848Constants.DN9849_OUTPUTNAMELENGTH; a++)
+                for (int a = 0; a < CKT_DN9848Constants.DN9848_OUTPUTNAMELENGTH; a++)
                 {
                     byte bt = DataStream[Index++];
                     if (bt != 0)
@@ -530,7 +530,7 @@ namespace RallaRen.Unit {
                 // Reserved byte, always 0.
                 DataStream[Index++] = ((byte)0);
                 // Name
-                string Temp = m_ChannelName.PadRight(CKT_DN9848Constants.DN9849_OUTPUTNAMELENGTH, ' ').Substring(0, CKT_DN9848Constants.DN9849_OUTPUTNAMELENGTH);
+                string Temp = m_ChannelName.PadRight(CKT_DN9848Constants.DN9848_OUTPUTNAMELENGTH, ' ').Substring(0, CKT_DN9848Constants.DN9848_OUTPUTNAMELENGTH);
                 int iTempLen = Temp.Length;
                 for (int a = 0; a < iTempLen; a++)
                 {

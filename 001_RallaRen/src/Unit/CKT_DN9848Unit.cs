@@ -942,9 +942,9 @@ namespace RallaRen.Unit
 
 						case DN9848Message.SetWorkingMemoryName:
 							int index = 0;
-                            Data = new byte[CKT_DN9848Constants.DN9849_MEMMAP_MEMORYNAMESIZE];
+                            Data = new byte[CKT_DN9848Constants.DN9848_MEMMAP_MEMORYNAMESIZE];
                             int nameLength = m_WorkingMemoryName.Length;
-                            for (int cnt = 0; cnt < CKT_DN9848Constants.DN9849_MEMORYNAMELENGTH; cnt++)
+                            for (int cnt = 0; cnt < CKT_DN9848Constants.DN9848_MEMORYNAMELENGTH; cnt++)
                             {
                                 if (cnt < nameLength)
                                 {
@@ -1151,7 +1151,7 @@ namespace RallaRen.Unit
 				}
 				
                 StringBuilder name = new StringBuilder();
-				for (int Count = 0; Count < CKT_DN9848Constants.DN9849_MEMORYNAMELENGTH; Count++)
+				for (int Count = 0; Count < CKT_DN9848Constants.DN9848_MEMORYNAMELENGTH; Count++)
 				{
 					byte NextChar = Data[LoadIndex++];
 
@@ -1200,7 +1200,7 @@ namespace RallaRen.Unit
             {
                 Data[Index++] = (byte)name[counter];
             }
-            Index += (CKT_DN9848Constants.DN9849_MEMMAP_MEMORYNAMESIZE - length);
+            Index += (CKT_DN9848Constants.DN9848_MEMMAP_MEMORYNAMESIZE - length);
 			
 			m_bIsDirty = false;
             m_bWorkingMemoryLowercase = false;
@@ -2139,7 +2139,7 @@ namespace RallaRen.Unit
         {
             int index = 0;
             StringBuilder name = new StringBuilder();
-            for (int counter = 0; counter < CKT_DN9848Constants.DN9849_MEMORYNAMELENGTH; counter++)
+            for (int counter = 0; counter < CKT_DN9848Constants.DN9848_MEMORYNAMELENGTH; counter++)
             {
                 byte value = Message[index++];
                 if (value != 0x00)

@@ -131,7 +131,7 @@ namespace RallaRen.Unit
             // The name occupies 24 bytes starting 873 past Index. Zero bytes are dropped, each
             // other byte becomes one char, and trailing spaces are trimmed, so "LIVE" plus 20
             // spaces gives "LIVE".
-            for (int indx = 0; indx < CKT_DN9848Constants.DN9849_MEMORYNAMELENGTH; indx++)
+            for (int indx = 0; indx < CKT_DN9848Constants.DN9848_MEMORYNAMELENGTH; indx++)
             {
                 byte temp = DataStream[Index++];
                 if (temp != 0)
@@ -169,7 +169,7 @@ namespace RallaRen.Unit
                 
                 //update the Stream with the new name
                 
-                for (int indx = 0; indx < CKT_DN9848Constants.DN9849_MEMORYNAMELENGTH; indx++)
+                for (int indx = 0; indx < CKT_DN9848Constants.DN9848_MEMORYNAMELENGTH; indx++)
                 {
                     // Names are padded with spaces to 24 and cut at 24. For example, "Stage" is
                     // written as 5 bytes followed by 19 spaces, which LoadMemory trims away again.
