@@ -10,7 +10,7 @@ using Xunit;
 
 namespace KTAddIns.Tests
 {
-    /// <summary>Job 9: DN9848 units talking to the stand-in unit behind a CKT_Socket.</summary>
+    /// <summary>DN9848 units talking to the stand-in unit behind a CKT_Socket.</summary>
     public class UnitCommsTests : IDisposable
     {
         private readonly CKT_DN9848App m_App = new CKT_DN9848App();
