@@ -24,7 +24,7 @@ namespace EthernetCommsAddIn
 
     public class CKT_Socket : IKT_ManagedCommsDevice, IKT_ManagedPortConfiguration, IKT_EthernetPortConfiguration
     {
-        // Function codes, numbered as RallaRen's DN9848Message enum (001_RallaRen/src/Unit/Unit.cs).
+        // Function codes, numbered as RallaRen's DN9848Message enum (RallaRen/src/Unit/Unit.cs).
         private const short GetBatteryLevel = 2;
         private const short GetUnitName = 4;
         private const short GetUnitAudioMeter = 15;
