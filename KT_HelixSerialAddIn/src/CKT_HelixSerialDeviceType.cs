@@ -222,10 +222,9 @@ namespace KT_HelixSerialAddIn
 					xmlFileReader.MoveToNextAttribute();
 
 					// this is specifically how you interpret the 'Extra' information to suit your own needs.
-					bool bTemp				= Convert.ToBoolean(xmlFileReader.Value);
 					// very very important, store the value read back into comfortable local storage transiet 
 					// variables as appropriate.
-					((CKT_HelixSerialPortSettings)PortConfiguration).EchoOn	= bTemp;
+					((CKT_HelixSerialPortSettings)PortConfiguration).EchoOn	= Convert.ToBoolean(xmlFileReader.Value);
 					// Reads the attribute following the current one as the echo flag, so the XML
 					// must keep Echo immediately after the base attributes, matching
 					// DerivedWriteXML.

@@ -75,12 +75,12 @@ namespace KT_HelixSerialAddIn
 		/// <summary>
 		/// Holds the Parity as an encoded number (see serialcommsconstants)
 		/// </summary>
-		private uint m_Parity			= 0;
+		private uint m_Parity			= SerialCommsConstants.NOPARITY;
 
 		/// <summary>
 		/// Holds the number of stop bits assigned (encoded).
 		/// </summary>
-		private uint m_StopBits			= 2;
+		private uint m_StopBits			= SerialCommsConstants.TWOSTOPBITS;
 
 		/// <summary>
 		/// We need to ensure we get a response from the Helix by default.
